@@ -1,0 +1,30 @@
+using PelroNiaAPI;
+
+namespace PelroNia.Client.Auth;
+
+public class LoginInfo
+{
+
+
+    public LoginInfo() { }
+
+    public LoginInfo(DoLoginRequest request, DoLoginResponse r)
+    {
+        Token = r?.User?.Token;
+        User = request.Email;
+        Pword = request.Pword;
+        Id = r?.User?.Id;
+    }
+
+    public string? Token { get; set; }
+    public string? Pword { get; set; }
+    public string? User { get; set; }
+    public double? Id { get; set; }
+
+
+
+    internal DoLoginRequest GetLoginRequest()
+    {
+        return new DoLoginRequest() { Pword = Pword, Email = User };
+    }
+}
