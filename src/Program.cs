@@ -27,6 +27,10 @@ namespace PelroNia.Client
             // resolve against the app's own origin.
             builder.Services.AddScoped(sp => new HttpClient { BaseAddress = new Uri(builder.HostEnvironment.BaseAddress) });
 
+            // The backend's base address (wwwroot/appsettings.json); empty means the app's own origin.
+            var apiBaseUrl = builder.Configuration["ApiBaseUrl"];
+            PelroNiaAPI.Client.DefaultBaseUrl = string.IsNullOrEmpty(apiBaseUrl) ? builder.HostEnvironment.BaseAddress : apiBaseUrl;
+
             builder.Services.AddBlazoredLocalStorage();
             builder.Services.AddTelerikBlazor();
             builder.Services.AddScoped<GoogleMapService>();

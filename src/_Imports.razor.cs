@@ -7,7 +7,7 @@ namespace PelroNia.Client
     /// [Authorize] applies to this class only; other components carry their own attribute.
     /// </summary>
     [Authorize]
-    public class _Imports : ComponentBase
+    public partial class _Imports
     {
         
     }

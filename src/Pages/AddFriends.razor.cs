@@ -6,13 +6,10 @@ using System.Linq.Expressions;
 using System.Runtime.CompilerServices;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
-using static PelroNiaAPI.Client;
 using JSR = BrowserInterop.Geolocation.JSRuntimeExtensions;
 using PelroNia.Client.Shared.PageLayouts;
-using PelroNia.Shared;
 using Microsoft.JSInterop;
 using Newtonsoft.Json;
-using PelroNia.Client.Controllers;
 using PelroNia.Client.Shared;
 using PelroNiaAPI;
 

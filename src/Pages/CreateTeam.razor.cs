@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Web;
 using PelroNia.Client.Shared.PageLayouts;
+using static PelroNia.Client.Model.States;
 using PelroNiaAPI;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
@@ -139,8 +140,8 @@ public class CreateTeam : PGPage
         // Active means Accepted or WA. The organiser is not counted in this total, which is why 1
         // is added to the counters below.
         var activeplayers = 
-            MatchData.Players.Where(x => x.Invite_status == (double)PGPlayerInvitationStatus.Accepted || 
-                                          x.Invite_status == (double)PGPlayerInvitationStatus.WA).Count();
+            MatchData.Players.Where(x => x.Invite_status == (double)StatoInvito.InvitoConfermato || 
+                                          x.Invite_status == (double)StatoInvito.InvitoOwner).Count();
         //Far finire il refresh salvato e le quantità di player sulla partita per creare invitationToBeSent e suggestedPlayers
         if( this.InvitationToBeSent != null)
         {
@@ -168,7 +169,7 @@ public class CreateTeam : PGPage
         PlayersList = _sync.GetMatch().Players;
         // SearchString is null only before the first load. Setting it to "" afterwards makes this
         // automatic fill run once, and it runs only while at most one other player is active.
-        if (PlayersList?.Where(x => x.Invite_status == (double)PGPlayerInvitationStatus.Accepted || x.Invite_status == (double)PGPlayerInvitationStatus.WA).Count() <= 1 && SearchString == null)
+        if (PlayersList?.Where(x => x.Invite_status == (double)StatoInvito.InvitoConfermato || x.Invite_status == (double)StatoInvito.InvitoOwner).Count() <= 1 && SearchString == null)
             {
                 await LoadSuggestedPlayers(true);
                 SearchString = "";
@@ -200,8 +201,8 @@ public class CreateTeam : PGPage
             {
                 ConfigService.SetCurrentMatch(r.Match);
                 MatchData = r.Match;
-                var activeplayers = MatchData.Players.Where(x => x.Invite_status == (double)PGPlayerInvitationStatus.Accepted || 
-                                                                 x.Invite_status == (double)PGPlayerInvitationStatus.WA).Count();
+                var activeplayers = MatchData.Players.Where(x => x.Invite_status == (double)StatoInvito.InvitoConfermato || 
+                                                                 x.Invite_status == (double)StatoInvito.InvitoOwner).Count();
                 //Far finire il refresh salvato e le quantità di player sulla partita per creare invitationToBeSent e suggestedPlayers
                 if( this.InvitationToBeSent != null)
                 {
@@ -226,7 +227,7 @@ public class CreateTeam : PGPage
                 SportCenterID = r.Match.Id_centro.Value;
                 PlayersList = r.Match.Players;
                 
-                if (PlayersList?.Where(x => x.Invite_status == (double)PGPlayerInvitationStatus.Accepted || x.Invite_status == (double)PGPlayerInvitationStatus.WA).Count() <= 1 && SearchString == null)
+                if (PlayersList?.Where(x => x.Invite_status == (double)StatoInvito.InvitoConfermato || x.Invite_status == (double)StatoInvito.InvitoOwner).Count() <= 1 && SearchString == null)
                 {
                     await LoadSuggestedPlayers(true);
                     SearchString = "";
@@ -250,7 +251,7 @@ public class CreateTeam : PGPage
             {
                 Match_id = this.MatchID,
                 Player_id = p.Id,
-                Status = (int)PGPlayerInvitationStatus.Accepted
+                Status = (int)StatoInvito.InvitoConfermato
             };
             return await Client.SetUserMatchInvitationStatusAsync(smiisr);
         }, async r =>
@@ -347,7 +348,7 @@ public class CreateTeam : PGPage
                     this.SuggestedPlayersCounter--;
                     // With fewer than 2 active players left, suggestions are reloaded regardless
                     // of the search length.
-                    if (this.PlayersList.Where(x => x.Invite_status == (double)PGPlayerInvitationStatus.Accepted || x.Invite_status == (double)PGPlayerInvitationStatus.WA).Count() < 2)
+                    if (this.PlayersList.Where(x => x.Invite_status == (double)StatoInvito.InvitoConfermato || x.Invite_status == (double)StatoInvito.InvitoOwner).Count() < 2)
                     {
                         await LoadSuggestedPlayers(OverrideLengthControl: true);
                         this.StateHasChanged();
@@ -361,7 +362,7 @@ public class CreateTeam : PGPage
                             {
                                 Match_id = this.MatchID,
                                 Player_id = p.Id,
-                                Status = (int)PGPlayerInvitationStatus.Declined
+                                Status = (int)StatoInvito.InvitoCancellato
                             };
                             return await Client.SetUserMatchInvitationStatusAsync(smiisr);
                         }, async r =>
@@ -374,7 +375,7 @@ public class CreateTeam : PGPage
                             {
                                 // Assumes p is still present in PlayersList. A second call for the
                                 // same player lowers the counter again.
-                                this.PlayersList.Where(x => x.Id == p.Id).FirstOrDefault().Invite_status = (double)PGPlayerInvitationStatus.Declined;
+                                this.PlayersList.Where(x => x.Id == p.Id).FirstOrDefault().Invite_status = (double)StatoInvito.InvitoCancellato;
                                 this.SuggestedPlayersCounter--;
                                 this.StateHasChanged();
                             }
@@ -542,7 +543,7 @@ public class CreateTeam : PGPage
             var cmir = new ChangeMatchStatusRequest 
             { 
                Match_id = this.MatchID,
-               Status = (double)MatchStatus.Recording,
+               Status = (double)StatoPartita.Avviata,
                Coord_lat = -1,
                Coord_lng = -1,
             };
@@ -602,8 +603,8 @@ public class CreateTeam : PGPage
         if (PlayersList != null)
         {
             line.AddRange(PlayersList.Where(x => x.Id != UserLogged && 
-                                                 (x.Invite_status == (double)PGPlayerInvitationStatus.WA || 
-                                                  x.Invite_status == (double)PGPlayerInvitationStatus.Accepted)));
+                                                 (x.Invite_status == (double)StatoInvito.InvitoOwner || 
+                                                  x.Invite_status == (double)StatoInvito.InvitoConfermato)));
         }
         return line;
     }
@@ -622,8 +623,8 @@ public class CreateTeam : PGPage
         }
         if (PlayersList != null)
         {
-            number += PlayersList.Where(x => x.Invite_status == (double)PGPlayerInvitationStatus.WA || 
-                                             x.Invite_status == (double)PGPlayerInvitationStatus.Accepted).Count();
+            number += PlayersList.Where(x => x.Invite_status == (double)StatoInvito.InvitoOwner || 
+                                             x.Invite_status == (double)StatoInvito.InvitoConfermato).Count();
         }
         return number;
     }

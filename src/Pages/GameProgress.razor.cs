@@ -2,8 +2,9 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
-using PelroNia.Client.Models;
 using PelroNia.Client.Shared.PageLayouts;
+using PelroNia.Client.Model;
+using static PelroNia.Client.Model.States;
 using PelroNiaAPI;
 using System;
 using System.Collections.Generic;
@@ -104,12 +105,12 @@ namespace PelroNia.Client.Pages
             {
                 // The same three statuses mean "game on" in ChangeRecordingStatus. Keep the two
                 // checks identical.
-                IsRecordingGameOn = CurrentMatch.Status == (double)PGMatchStatus.Recording || CurrentMatch.Status == (double)PGMatchStatus.RequestStop || CurrentMatch.Status == (double)PGMatchStatus.Started;
+                IsRecordingGameOn = CurrentMatch.Status == (double)StatoPartita.InRegistrazione || CurrentMatch.Status == (double)StatoPartita.RichiestaTerminaRegistrazione || CurrentMatch.Status == (double)StatoPartita.RichiestaRegistrazione;
 
-                if (CurrentMatch.Status == (double)PGMatchStatus.RequestStop)
+                if (CurrentMatch.Status == (double)StatoPartita.RichiestaTerminaRegistrazione)
                     RichiestaTermineRegistrazione = true;
 
-                if (CurrentMatch.Status == (double)PGMatchStatus.Stopped)
+                if (CurrentMatch.Status == (double)StatoPartita.RegistrazioneTerminata)
                 {
                     // HasTerminated is set only when the owner's own stop request comes back as
                     // Stopped, so that owner is not told the match ended.
@@ -118,7 +119,7 @@ namespace PelroNia.Client.Pages
                     GoHome();
                 }
 
-                if (CurrentMatch.Status == (double)PGMatchStatus.Aborted)
+                if (CurrentMatch.Status == (double)StatoPartita.Annullata)
                 {
                     if (UserLogged != CurrentMatch.Id_owner)
                          ModalService.ShowPopUp(Translate("Partita annullata"), Translate("La partita è stata annullata"), null, null, null, null, false);  
@@ -150,14 +151,14 @@ namespace PelroNia.Client.Pages
             }
 			else if (_tmpMatch != null)
 			{
-                if (_tmpMatch.Status == (double)PGMatchStatus.Stopped)
+                if (_tmpMatch.Status == (double)StatoPartita.RegistrazioneTerminata)
                 {
                     if (UserLogged != _tmpMatch.Id_owner || !HasTerminated)
                         ModalService.ShowPopUp(Translate("Partita terminata"), Translate("La partita è terminata"), null, null, null, null, false);
                     GoHome();
                 }
 
-                if (_tmpMatch.Status == (double)PGMatchStatus.Aborted)
+                if (_tmpMatch.Status == (double)StatoPartita.Annullata)
                 {
                     if (UserLogged != _tmpMatch.Id_owner)
                         ModalService.ShowPopUp(Translate("Partita annullata"), Translate("La partita è stata annullata"), null, null, null, null, false);
@@ -263,8 +264,8 @@ namespace PelroNia.Client.Pages
         {
             List<PelroNiaAPI.Player> teamPlayers = new List<PelroNiaAPI.Player>();
 
-            teamPlayers.AddRange(CurrentMatch.Players.Where(x => x.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Accepted && x.Team == team));
-            teamPlayers.AddRange(CurrentMatch.Players.Where(x => x.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Invited && x.Team == team));
+            teamPlayers.AddRange(CurrentMatch.Players.Where(x => x.Invite_status == (double)StatoInvito.InvitoConfermato && x.Team == team));
+            teamPlayers.AddRange(CurrentMatch.Players.Where(x => x.Invite_status == (double)StatoInvito.InvitoOwner && x.Team == team));
 
             var maxPlayers = ConfigService.GetMaxTeamPlayersNumber();
 
@@ -296,14 +297,14 @@ namespace PelroNia.Client.Pages
         {
             if(CurrentMatch?.Players != null)
             {
-                var p1_count = CurrentMatch.Players.Where(x => x.Team == 1 && (x.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Accepted || x.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Invited)).Count();
-                var p2_count = CurrentMatch.Players.Where(x => x.Team == 2 && (x.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Accepted || x.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Invited)).Count();
+                var p1_count = CurrentMatch.Players.Where(x => x.Team == 1 && (x.Invite_status == (double)StatoInvito.InvitoConfermato || x.Invite_status == (double)StatoInvito.InvitoOwner)).Count();
+                var p2_count = CurrentMatch.Players.Where(x => x.Team == 2 && (x.Invite_status == (double)StatoInvito.InvitoConfermato || x.Invite_status == (double)StatoInvito.InvitoOwner)).Count();
 
-                var pendingPlayers = CurrentMatch.Players?.Where(x => x.Team == 0 && (x.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Invited || x.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Accepted));
+                var pendingPlayers = CurrentMatch.Players?.Where(x => x.Team == 0 && (x.Invite_status == (double)StatoInvito.InvitoOwner || x.Invite_status == (double)StatoInvito.InvitoConfermato));
 
                 if(pendingPlayers != null)
                 {
-                    foreach (var p in CurrentMatch.Players.Where(x => x.Team == 0 && (x.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Invited || x.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Accepted)))
+                    foreach (var p in CurrentMatch.Players.Where(x => x.Team == 0 && (x.Invite_status == (double)StatoInvito.InvitoOwner || x.Invite_status == (double)StatoInvito.InvitoConfermato)))
                     {
 
                         if (p1_count <= p2_count)
@@ -320,7 +321,7 @@ namespace PelroNia.Client.Pages
                         // The query is deferred and runs after p.Team is set. That means p already
                         // counts as a member here, so a position it still holds is treated as
                         // taken.
-                        var listOfCurrentPlayersInTheTeam = CurrentMatch.Players.Where(x => x.Team == p.Team && (x.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Accepted || x.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Invited)).OrderBy(x => x.Position);
+                        var listOfCurrentPlayersInTheTeam = CurrentMatch.Players.Where(x => x.Team == p.Team && (x.Invite_status == (double)StatoInvito.InvitoConfermato || x.Invite_status == (double)StatoInvito.InvitoOwner)).OrderBy(x => x.Position);
 
                         // Stays 0 when positions 1 to the team maximum are all taken.
                         System.Nullable<double> PlayerPos = 0;
@@ -458,11 +459,11 @@ namespace PelroNia.Client.Pages
                     else
                     {
                         CurrentMatch = r.Match;
-                        IsRecordingGameOn = CurrentMatch.Status == (double)PGMatchStatus.Recording || CurrentMatch.Status == (double)PGMatchStatus.Started || CurrentMatch.Status == (double)PGMatchStatus.RequestStop;
-                        if (r.Match.Status == (double)PGMatchStatus.RequestStop)
+                        IsRecordingGameOn = CurrentMatch.Status == (double)StatoPartita.InRegistrazione || CurrentMatch.Status == (double)StatoPartita.RichiestaRegistrazione || CurrentMatch.Status == (double)StatoPartita.RichiestaTerminaRegistrazione;
+                        if (r.Match.Status == (double)StatoPartita.RichiestaTerminaRegistrazione)
                             RichiestaTermineRegistrazione = true;
 
-                        if (r.Match.Status == (double)PGMatchStatus.Stopped)
+                        if (r.Match.Status == (double)StatoPartita.RegistrazioneTerminata)
                         {
                             // Read by SyncDoneAction, so the owner who stopped the match gets no
                             // "terminated" popup.
@@ -747,7 +748,7 @@ namespace PelroNia.Client.Pages
             {
                 var previousStatus = p.Invite_status;
 
-                p.Invite_status = (double)PGPlayerMatchInvitationStatusEnum.Deleted;
+                p.Invite_status = (double)StatoInvito.InvitoCancellato;
 
                 ShowPlayers = false;
                 StateHasChanged();
@@ -762,7 +763,7 @@ namespace PelroNia.Client.Pages
                         {
                             Match_id = MatchID,
                             Player_id = p.Id,
-                            Status = (double)PGPlayerMatchInvitationStatusEnum.Deleted
+                            Status = (double)StatoInvito.InvitoCancellato
                         };
 
                         return await Client.SetUserMatchInvitationStatusAsync(req);
@@ -856,7 +857,7 @@ namespace PelroNia.Client.Pages
 							var req = new ChangeMatchStatusRequest
 							{
 								Match_id = MatchID,
-								Status = (double)PGMatchStatus.Aborted,
+								Status = (double)StatoPartita.Annullata,
 								Coord_lat = -1,
 								Coord_lng = -1
 							};
@@ -931,7 +932,7 @@ namespace PelroNia.Client.Pages
                     {
                         Match_id = CurrentMatch.Id,
                         Player_id = id,
-                        Status = (double)PGPlayerMatchInvitationStatusEnum.Accepted
+                        Status = (double)StatoInvito.InvitoConfermato
                     };
 
                     return await Client.SetUserMatchInvitationStatusAsync(req);
@@ -1029,7 +1030,7 @@ namespace PelroNia.Client.Pages
                     // the timer text is redrawn.
                     if (InizioRegistrazione.HasValue && ConfigService?.GetSportCenterField(Id_centro, Id_campo) != null && ShowTime)
                         time = GetElapsedTime();
-                    else if (CurrentMatch.Status != (double)PGMatchStatus.RequestStop)
+                    else if (CurrentMatch.Status != (double)StatoPartita.RichiestaTerminaRegistrazione)
                         time = Translate("Avvio registrazione...");
 
                     builder.OpenElement(0, "div");
@@ -1073,7 +1074,7 @@ namespace PelroNia.Client.Pages
                 {
                     if (InizioRegistrazione.HasValue)
                         time = GetElapsedTime();
-                    else if (CurrentMatch.Status != (double)PGMatchStatus.RequestStop)
+                    else if (CurrentMatch.Status != (double)StatoPartita.RichiestaTerminaRegistrazione)
                         time = Translate("Avvio registrazione...");
                 }
 
@@ -1261,9 +1262,9 @@ namespace PelroNia.Client.Pages
 
                     if (p.Team == null && p.Invite_status == null)
                         BuildShirtCell(builder, 2, "-" + teamNumber, cellClass, positionClass, () => PlaceHolderClicked(-teamNumber, p.Position), EmptyShirt());
-                    else if (p.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Invited)
+                    else if (p.Invite_status == (double)StatoInvito.InvitoOwner)
                         BuildShirtCell(builder, 3, null, cellClass, positionClass, () => PlayerClicked(p), InvitedShirt(p));
-                    else if (p.Invite_status == (double)PGPlayerMatchInvitationStatusEnum.Accepted)
+                    else if (p.Invite_status == (double)StatoInvito.InvitoConfermato)
                         BuildShirtCell(builder, 4, null, cellClass, positionClass, () => PlayerClicked(p), AcceptedShirt(p, p.Id == UserLogged));
                 }
                 builder.CloseElement();
@@ -1412,7 +1413,7 @@ namespace PelroNia.Client.Pages
             }
 
             // Once a stop has been requested, the owner no longer gets a start or stop button.
-            if (UserLogged == CurrentMatch?.Id_owner && CurrentMatch?.Status != (double)PGMatchStatus.RequestStop)
+            if (UserLogged == CurrentMatch?.Id_owner && CurrentMatch?.Status != (double)StatoPartita.RichiestaTerminaRegistrazione)
             {
                 if (IsRecordingGameOn)
                 {

@@ -1,12 +1,9 @@
 using PelroNia.Client.Shared;
-using PelroNia.Client.Shared.DynaTable;
-using PelroNia.Client.Shared.ScriptFunctions;
 using PelroNia.Client.Shared.PageLayouts;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using Telerik.Blazor.Components;
-using Majorsoft.Blazor.Extensions.JsInterop;
 using Microsoft.JSInterop;
 using Blazored.LocalStorage;
 using Telerik.Blazor;

@@ -1,6 +1,5 @@
 using PelroNia.Client.Services;
 using PelroNia.Client.Services.Interfaces;
-using PelroNia.Client.Shared.Components.Notifications;
 using PelroNia.Client.Shared.PageLayouts;
 using PelroNiaAPI;
 using Radzen;

@@ -1,6 +1,5 @@
 using PelroNia.Client.Auth;
 using PelroNiaAPI;
-using PelroNia.Client.HelpersClasses;
 using PelroNia.Client.Shared.PageLayouts;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;

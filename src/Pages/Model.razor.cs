@@ -1,5 +1,4 @@
 using Microsoft.AspNetCore.Components;
-using PelroNia.Shared.Models;
 using Microsoft.Extensions.Options;
 using Radzen.Blazor;
 using PelroNia.Client.Shared;
@@ -7,13 +6,9 @@ using BlazorBarcodeScanner.ZXing.JS;
 using Telerik.Blazor.Components;
 using Microsoft.AspNetCore.WebUtilities;
 using System.Runtime.CompilerServices;
-using PelroNia.Client.Shared.Components;
 using Microsoft.AspNetCore.Components.Authorization;
 using PelroNia.Client.Shared.PageLayouts;
-using PelroNia.Shared.Models.Views;
-using PelroNia.Shared.Models.Enums;
 using System.Net.Http.Json;
-using PelroNia.Shared.Models.Request;
 using Microsoft.AspNetCore.Components.Forms;
 using System.Net.Http.Headers;
 

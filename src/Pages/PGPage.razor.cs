@@ -136,7 +136,11 @@ namespace PelroNia.Client.Pages
 			Func<Task<T>> ActionService,
 			Func<T, Task>? PostActionService = null,
 			bool Spinner = true,
-			bool ShowError = true)
+			bool ShowError = true,
+			bool cache = false,
+			bool skipLoading = false,
+			bool globalLoading = true,
+			bool ignoreLoading = false)
 				where T : class
 		{
 			//
@@ -152,7 +156,7 @@ namespace PelroNia.Client.Pages
 			//
 			// Service Execution
 			//
-			if (Spinner)
+			if (Spinner && !skipLoading && globalLoading)
 				IsBusy = true;
 
 			try
@@ -431,6 +435,8 @@ namespace PelroNia.Client.Pages
 		{
 			NavManager.NavigateTo($"/{page}");
 		}
+
+		protected void GoToPage(string url) => GoToPage(null, url);
 
 		public async Task UserLogin(PelroNiaAPI.DoLoginRequest request = null, bool navigate = true)
 		{

@@ -5,7 +5,6 @@ using PelroNia.Client.Shared.PageLayouts;
 using PelroNiaAPI;
 using System.Linq;
 using System.Threading.Tasks;
-using static PelroNia.Shared.ComUtils;
 using static System.Net.WebRequestMethods;
 
 namespace PelroNia.Client.Pages
