@@ -6,7 +6,7 @@ using Microsoft.AspNetCore.Components.Rendering;
 namespace Telerik.Blazor.Components
 {
     /// <summary>
-    /// A text &lt;input&gt; that raises ValueChanged as the user types.
+    /// A text (or, with Password, a password) &lt;input&gt; that raises ValueChanged as the user types.
     /// </summary>
     public class TelerikTextBox : ComponentBase
     {
@@ -15,6 +15,7 @@ namespace Telerik.Blazor.Components
         [Parameter] public Expression<Func<string>> ValueExpression { get; set; }
         [Parameter] public string PlaceHolder { get; set; }
         [Parameter] public bool Enabled { get; set; } = true;
+        [Parameter] public bool Password { get; set; }
 
         private ElementReference input;
 
@@ -24,7 +25,7 @@ namespace Telerik.Blazor.Components
         protected override void BuildRenderTree(RenderTreeBuilder builder)
         {
             builder.OpenElement(0, "input");
-            builder.AddAttribute(1, "type", "text");
+            builder.AddAttribute(1, "type", Password ? "password" : "text");
             builder.AddAttribute(2, "placeholder", PlaceHolder);
             builder.AddAttribute(3, "disabled", !Enabled);
             builder.AddAttribute(4, "value", Value);
