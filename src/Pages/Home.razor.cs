@@ -480,13 +480,13 @@ namespace PelroNia.Client.Pages
         private double? PlayingHighlight1 { get; set; }
         private double? PlayingHighlight2 { get; set; }
 
-        public async Task AcceptRequest(double? id)
+        public async Task AcceptRequest(double? id, double? matchId)
         {
             await ExecuteServiceAsync(async () =>
             {
                 // Accept and reject share one request and differ only in Status, 5 here and 9
-                // below. The match is always ActiveMatch.
-                SetUserMatchInvitationStatusRequest req = new SetUserMatchInvitationStatusRequest() { Match_id = ActiveMatch.Id, Player_id = id, Status = 5 };
+                // below. The match is the one the notification is about.
+                SetUserMatchInvitationStatusRequest req = new SetUserMatchInvitationStatusRequest() { Match_id = matchId, Player_id = id, Status = 5 };
                 return await this.Client.SetUserMatchInvitationStatusAsync(req);
             }, async (Response r) => {
                 if (r.Status == 0)
@@ -496,11 +496,11 @@ namespace PelroNia.Client.Pages
             }, false, true);
         }
 
-        public async Task RejectRequest(double? id)
+        public async Task RejectRequest(double? id, double? matchId)
         {
             await ExecuteServiceAsync(async () =>
             {
-                SetUserMatchInvitationStatusRequest req = new SetUserMatchInvitationStatusRequest() { Match_id = ActiveMatch.Id, Player_id = id, Status = 9 };
+                SetUserMatchInvitationStatusRequest req = new SetUserMatchInvitationStatusRequest() { Match_id = matchId, Player_id = id, Status = 9 };
                 return await this.Client.SetUserMatchInvitationStatusAsync(req);
             }, async (Response r) => {
                 if (r.Status == 0)

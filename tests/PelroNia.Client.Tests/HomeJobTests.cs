@@ -76,18 +76,24 @@ public class HomeJobTests : AppTest
 		WaitAt($"JoinPopup/{match}");
 	}
 
-	// Home.razor:336 leaves out notifications about the active match, and an access request is
-	// always about one's own (active) match; AcceptRequest/RejectRequest (Home.razor.cs:489, 503)
-	// would also act on ActiveMatch rather than on the notification's match.
-	[Fact(Skip = "app bug: access requests never listed in /Home/True (Home.razor:336)")]
-	public void Notifications_AcceptAccessRequest()
+	// The list leaves out the active match (C), so the requests it shows are about another (B):
+	// its buttons act on the notification's match.
+	[Fact]
+	public void Notifications_AcceptAndRejectAccessRequestsAboutAnotherMatch()
 	{
-		double own = NewMatch(Mario);
-		lock (Store) Store.JoinMatch(Anna, new SetUserJoinMatchRequest { Match_id = own });
+		double b = NewMatch(Mario);
+		lock (Store) Store.JoinMatch(Anna, new SetUserJoinMatchRequest { Match_id = b });
+		lock (Store) Store.JoinMatch(Giulia, new SetUserJoinMatchRequest { Match_id = b });
+		NewMatch(Mario);
 		SignIn();
 		Open("Home/True");
-		Click(() => Cut.FindAll(".PGNotifications").Single(r => r.TextContent.Contains("Asked to join your match.")).QuerySelector("button"));
-		Wait(() => Assert.Equal(5, Store.Matches.Single(m => m.Id == own).Players.Single(p => p.Id_user == Anna).Invite_status));
+		IElement Row(string name) => Cut.FindAll(".PGNotifications").Single(r => r.TextContent.Contains(name) && r.TextContent.Contains("Asked to join your match."));
+		var players = Store.Matches.Single(m => m.Id == b).Players;
+
+		Click(() => Row("Anna Neri").QuerySelectorAll("button")[0]);
+		Wait(() => Assert.Equal(5, players.Single(p => p.Id_user == Anna).Invite_status));
+		Click(() => Row("Giulia Verdi").QuerySelectorAll("button")[1]);
+		Wait(() => Assert.DoesNotContain(players, p => p.Id_user == Giulia)); // 9: the stand-in drops her
 	}
 
 	[Fact]
