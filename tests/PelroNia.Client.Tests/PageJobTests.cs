@@ -66,7 +66,10 @@ public class PageJobTests : PageTest
 		Wait(() => Assert.Equal(4, Cut.FindAll(".CreateTeamBlackName").Count)); // loaded
 		Cut.Find(".PGSearchSpan").FocusIn();
 		Type("Add a name of your friend", "Giu");
-		Click(() => Cut.Find("#PGBackButton")); // CreateTeam's own back empties the search
+		// A press focuses the button, then clicks it: one GoBack, CreateTeam's own, empties the search.
+		if (Cut.Find("#PGBackButton").HasAttribute("blazor:onfocus"))
+			Cut.Find("#PGBackButton").Focus();
+		Click(() => Cut.Find("#PGBackButton"));
 		Wait(() => Assert.Equal("", Cut.Find("input[placeholder='Add a name of your friend']").GetAttribute("value")));
 		Assert.EndsWith($"createteam/{m}", Nav.Uri);
 		Click(() => Cut.Find("#PGBackButton"));

@@ -165,9 +165,6 @@ namespace PelroNia.Client.Shared.PageLayouts
                 builder.AddAttribute(8, "class", $"PGPageHeaderBack {(DarkMode ? "Dark" : "")}");
                 builder.OpenElement(9, "button");
                 builder.AddAttribute(10, "id", "PGBackButton");
-                // GoBack is wired to both focus and click, so tabbing onto the button navigates as
-                // well as clicking it.
-                builder.AddAttribute(11, "onfocus", EventCallback.Factory.Create(this, GoBack));
                 builder.AddAttribute(12, "onclick", EventCallback.Factory.Create(this, GoBack));
                 builder.OpenElement(13, "img");
                 builder.AddAttribute(14, "src", $"../icons/svg/{(DarkMode ? "whiteBack.svg" : "back.svg")}");
