@@ -39,6 +39,7 @@ public class SignInJobTests : AppTest
 		Type("Password", "wrong");
 		Click("Login");
 		Wait(() => Assert.Contains("E-mail o password non corretti", PopUp));
+		Assert.DoesNotContain("UL ", PopUp); // the translation key
 		Assert.EndsWith("login", Nav.Uri);
 		Assert.False(LocalStorage.ContainsKey("TOKENKEY"));
 	}

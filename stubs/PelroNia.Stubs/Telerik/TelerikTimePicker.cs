@@ -50,6 +50,7 @@ namespace Telerik.Blazor.Components
             builder.AddAttribute(4, "max", AsText(Max));
             builder.AddAttribute(5, "value", AsText(Value));
             builder.AddAttribute(6, "onchange", EventCallback.Factory.Create<ChangeEventArgs>(this, OnChange));
+            builder.SetUpdatesAttributeName("value");
             builder.CloseElement();
         }
     }
