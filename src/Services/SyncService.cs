@@ -86,8 +86,8 @@ namespace PelroNia.Client.Services
                             break;
                         case 5: //richiesta admin a utente normale
                             // Accepting marks the notification read first, then accepts the player
-                            // who sent the request into the active match.
-                            yesAction = async () => { await SetNotificationAsRead(page, notification.Id); await AcceptRequest(page, notification.Player.Id); };
+                            // who sent the request into the match the notification is about.
+                            yesAction = async () => { await SetNotificationAsRead(page, notification.Id); await AcceptRequest(page, notification.Player.Id, notification.MatchInvitation.Id_match); };
                             noAction = async () => { await SetNotificationAsRead(page, notification.Id); };
                             title = ConfigService.Translate("Richiesta di accesso");
                             message = string.Format(ConfigService.Translate("{0} {1} ha richiesto di accedere alla partita, accettare?"), notification.Player.Nome, notification.Player.Cognome);
@@ -337,15 +337,15 @@ namespace PelroNia.Client.Services
         {
             return MatchStatus;
         }
-        public async Task AcceptRequest(PGPage page, double? id)
+        public async Task AcceptRequest(PGPage page, double? id, double? matchId)
         {
             await page.ExecuteServiceAsync(async () =>
             {
-                // Status 5 accepts and status 9 in RejectRequest rejects the player's request for
-                // the active match.
+                // Status 5 accepts the player's request for the given match; status 9 in
+                // RejectRequest rejects a request for the active match.
                 SetUserMatchInvitationStatusRequest invite = new SetUserMatchInvitationStatusRequest()
                 {
-                    Match_id = ActiveMatch.Id,
+                    Match_id = matchId,
                     Player_id = id,
                     Status = 5
                 };

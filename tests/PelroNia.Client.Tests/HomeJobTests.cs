@@ -101,6 +101,7 @@ public class HomeJobTests : AppTest
 	{
 		double own = NewMatch(Mario);
 		lock (Store) Store.JoinMatch(Anna, new SetUserJoinMatchRequest { Match_id = own });
+		NewMatch(Mario);
 		SignIn();
 		Wait(() => Assert.Contains("Anna Neri ha richiesto di accedere alla partita, accettare?", PopUp));
 		Click("OK");
