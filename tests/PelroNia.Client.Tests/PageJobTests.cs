@@ -61,6 +61,8 @@ public class PageJobTests : PageTest
 		double m = Match(Mario);
 		SignIn();
 		Open($"GameProgress/{m}");
+		Wait(() => Assert.NotEmpty(Cut.FindComponents<GameProgress>()));
+		Settled(); // its first sync over, or its end would reach CreateTeam and clear the search
 		Click(() => Cut.Find("#PGBackButton"));
 		WaitAt($"createteam/{m}"); // the owner of a match not yet recording
 		Wait(() => Assert.Equal(4, Cut.FindAll(".CreateTeamBlackName").Count)); // loaded

@@ -37,7 +37,7 @@ public class SignInJobTests : AppTest
 		Open("login");
 		Type("Email", "luca@example.com");
 		Type("Password", "wrong");
-		Click("Login");
+		Click("Login"); // enabled once the page has its translations
 		Wait(() => Assert.Contains("E-mail o password non corretti", PopUp));
 		Assert.DoesNotContain("UL ", PopUp); // the translation key
 		Assert.EndsWith("login", Nav.Uri);

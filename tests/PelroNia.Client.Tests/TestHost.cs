@@ -130,8 +130,13 @@ public abstract class AppTest : IAsyncLifetime
 	/// <summary>Clicks the first button whose trimmed text is text, once it is there.</summary>
 	protected void Click(string text) => Click(() => Cut.FindAll("button").First(b => b.TextContent.Trim() == text));
 
-	/// <summary>Clicks the element, finding it again if a render replaced it.</summary>
-	protected void Click(Func<AngleSharp.Dom.IElement> find) => Wait(() => find().Click());
+	/// <summary>Clicks the element once it is enabled, finding it again if a render replaced it.</summary>
+	protected void Click(Func<AngleSharp.Dom.IElement> find) => Wait(() =>
+	{
+		var e = find();
+		Assert.False(e.HasAttribute("disabled"), "disabled"); // e.g. while the page loads
+		e.Click();
+	});
 
 	/// <summary>Text of the open pop-up window (PopUpComponent in MainLayout), or null.</summary>
 	protected string PopUp => Cut.FindAll(".PGPopUp .window-content").FirstOrDefault()?.TextContent;
