@@ -17,6 +17,8 @@ public class CustomAuthStateProvider : AuthenticationStateProvider, ILoginServic
 
     private static readonly string _tokenkey = "TOKENKEY";
     private static readonly string _tokenkeyFacebook = "TOKENKEYFACEBOOK";
+    // The password stays in memory for ReLogin; local storage gets the login without it.
+    private string? _pword;
 
 
 
@@ -57,7 +59,8 @@ public class CustomAuthStateProvider : AuthenticationStateProvider, ILoginServic
 
     public async Task Login(LoginInfo loginInfo)
     {
-        await _localStorage.SetItemAsync(_tokenkey, loginInfo);
+        _pword = loginInfo.Pword;
+        await _localStorage.SetItemAsync(_tokenkey, new LoginInfo() { Token = loginInfo.Token, User = loginInfo.User, Id = loginInfo.Id });
         var authstate = buildAuthenticationState(loginInfo.Token);
         NotifyAuthenticationStateChanged(Task.FromResult(authstate));
     }
@@ -85,6 +88,7 @@ public class CustomAuthStateProvider : AuthenticationStateProvider, ILoginServic
     public async Task Logout()
     {      
         _httpClient.DefaultRequestHeaders.Authorization = null;
+        _pword = null;
 
         await _localStorage.RemoveItemAsync(_tokenkey);
         await _localStorage.RemoveItemAsync(_tokenkeyFacebook);
@@ -164,6 +168,7 @@ public class CustomAuthStateProvider : AuthenticationStateProvider, ILoginServic
 
         if (tokenStatus(li))
         {
+            li.Pword = _pword;
             return li;
         }
 

@@ -40,10 +40,10 @@ public class PopUpComponent : ComponentBase
     /// </summary>
     public PopUpData TopPopUp => PopUpData?.FirstOrDefault();
 
-    private void Hide()
+    private void Hide(PopUpData popUp = null)
     {
-        // Hiding always drops the top pop-up, whichever one caused the hide event.
-        PopUpData.Remove(TopPopUp);
+        // Drops the given pop-up; the hide event drops the top one.
+        PopUpData.Remove(popUp ?? TopPopUp);
         StateHasChanged();
     }
 
@@ -57,17 +57,20 @@ public class PopUpComponent : ComponentBase
     }
 
     /// <summary>
-    /// The callback runs before the pop-up is removed, so it still sees itself as TopPopUp.
+    /// The callback runs before the pop-up is removed, so it still sees itself as TopPopUp; a
+    /// pop-up it shows stays, and the answered one is removed.
     /// </summary>
     public async Task OnOK()
     {
-        TopPopUp.OnOK?.Invoke();
-        Hide();
+        var popUp = TopPopUp;
+        popUp.OnOK?.Invoke();
+        Hide(popUp);
     }
     public async Task OnCancel()
     {
-        TopPopUp.OnCancel?.Invoke();
-        Hide();
+        var popUp = TopPopUp;
+        popUp.OnCancel?.Invoke();
+        Hide(popUp);
     }
 
     protected override void BuildRenderTree(RenderTreeBuilder builder)

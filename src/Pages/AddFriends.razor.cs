@@ -29,8 +29,8 @@ namespace PelroNia.Client.Pages
             {
                 _searchString = value;
                 // Setting the text starts a reload of the players without awaiting it, so every
-                // keystroke that changes the value issues its own request. Responses are not
-                // ordered against the typed text, and whichever finishes last decides the list.
+                // keystroke that changes the value issues its own request. Only the response for
+                // the text typed last sets the list.
                 InvokeAsync(async () => await LoadPlayers());
             }
         }
@@ -45,15 +45,16 @@ namespace PelroNia.Client.Pages
 
         public async Task LoadPlayers()
         {
-            await ExecuteServiceAsync(async () => await Client.GetSuggestedPlayersAsync(new GetSuggestedPlayersRequest() { Search_string = SearchString, Match_id = 0 }), async response =>
+            var searchText = SearchString;
+            await ExecuteServiceAsync(async () => await Client.GetSuggestedPlayersAsync(new GetSuggestedPlayersRequest() { Search_string = searchText, Match_id = 0 }), async response =>
             {
                 // Status 0 is the failure signal from the service. In that case the current list
-                // stays as it was. On success, a null Items also leaves the previous list in place
-                // rather than clearing it.
+                // stays as it was. On success, a null Items, or a reply for text since changed,
+                // also leaves the previous list in place rather than clearing it.
                 if (response.Status == 0)
                     PopError(response.Message);
                 else
-                if (response?.Items != null)
+                if (response?.Items != null && searchText == SearchString)
                     Players = response.Items;
             });
         }
@@ -183,6 +184,7 @@ namespace PelroNia.Client.Pages
                             body.OpenElement(26, "strong");
                             body.OpenElement(27, "a");
                             body.AddAttribute(28, "class", "ProfileLink");
+                            body.AddAttribute(28, "href", p.Userprofile);
                             body.AddContent(29, p.Nome);
                             body.AddContent(30, " ");
                             body.AddContent(31, p.Cognome);

@@ -42,8 +42,8 @@ namespace PelroNia.Client.Pages
                     IsSearching = true;
                 _searchString = value;
                 // The reload is fired without awaiting it, so results come in after the setter
-                // returns. Typing can start overlapping loads, and the last one to finish sets
-                // Centri.
+                // returns. Typing can start overlapping loads; only the one for the text typed
+                // last sets Centri.
                 InvokeAsync(() => LoadSportCenters(true));
                 // Navigation happens only when the mode changes, so typing within one mode keeps
                 // the text box in place.
@@ -127,12 +127,13 @@ namespace PelroNia.Client.Pages
             }
             else
             {
+                var searchText = SearchString;
                 await ExecuteServiceAsync(
                     async () =>
                     {
                         var request = new GetSportCentersRequest
                         {
-                            Search_string = SearchString,
+                            Search_string = searchText,
                             Search_type = 1
                         };
 
@@ -140,13 +141,13 @@ namespace PelroNia.Client.Pages
                     },
                     async r =>
                     {
-                        // Status 0 means the server refused the call. In that case Centri keeps
-                        // its previous value.
+                        // Status 0 means the server refused the call. In that case, or for a
+                        // reply to text since changed, Centri keeps its previous value.
                         if (r.Status == 0)
                         {
                             PopError(r.Message, null, true, true);
                         }
-                        else
+                        else if (searchText == SearchString)
                         {
                             Centri = r.Items;
                             ShowMap = false;

@@ -55,8 +55,8 @@ public class CreateTeam : PGPage
     /// <summary>
     /// Every assignment, including the empty string set after the first load, queues
     /// LoadSuggestedPlayers through InvokeAsync without awaiting it. That call reaches the server
-    /// only when the text is at least 3 characters long. Results of overlapping searches are
-    /// applied in whatever order their responses arrive.
+    /// only when the text is at least 3 characters long. Of overlapping searches, only the one
+    /// for the text typed last sets the suggestions.
     /// </summary>
     public string SearchString
     {
@@ -124,9 +124,6 @@ public class CreateTeam : PGPage
         // IsBusy shows the header spinner. It is cleared by the match-load callback.
         IsBusy = true;
         await LoadMatchPlayersAsync();
-        // The cap on players comes from configuration. It must be known before the queue is
-        // checked against the cap in AddToBeInvited.
-        NeededPlayers = ConfigService.GetMaxMatchPlayersNumber();
         var sc = ConfigService?.GetSportCenters(true)?.Where(x => x.Id == this.SportCenterID).FirstOrDefault();
         if (sc != null)
         {
@@ -137,6 +134,7 @@ public class CreateTeam : PGPage
     protected override async Task SyncDoneAction()
     {
         MatchData = this._sync.GetMatch();
+        NeededPlayers = ConfigService.GetMaxMatchPlayersNumber();
         // Active means Accepted or WA. The organiser is not counted in this total, which is why 1
         // is added to the counters below.
         var activeplayers = 
@@ -196,10 +194,14 @@ public class CreateTeam : PGPage
             if (r.Status == 0)
             {
                 PopError(r.Message);
+                IsBusy = false;
             }
             else
             {
                 ConfigService.SetCurrentMatch(r.Match);
+                // The cap on players comes from configuration for this match. It must be known
+                // before the queue is checked against the cap here and in AddToBeInvited.
+                NeededPlayers = ConfigService.GetMaxMatchPlayersNumber();
                 MatchData = r.Match;
                 var activeplayers = MatchData.Players.Where(x => x.Invite_status == (double)StatoInvito.InvitoConfermato || 
                                                                  x.Invite_status == (double)StatoInvito.InvitoOwner).Count();
@@ -476,15 +478,16 @@ public class CreateTeam : PGPage
     {
         if(OverrideLengthControl || this.SearchString?.Length >= 3)
         {
+            var searchText = this.SearchString;
             await ExecuteServiceAsync<GetSuggestedPlayersResponse>(async () =>
             {
                 GetSuggestedPlayersRequest gspr;
-                if (this.SearchString != null)
+                if (searchText != null)
                 {
                     gspr = new GetSuggestedPlayersRequest
                     {
                         Match_id = this.MatchID,
-                        Search_string = this.SearchString
+                        Search_string = searchText
                     };
                 }
                 else
@@ -502,7 +505,7 @@ public class CreateTeam : PGPage
                 {
                     PopError(r.Message);
                 }
-                else
+                else if (searchText == this.SearchString)
                 {
                     this.SuggestedPlayers = r.Items;
                     foreach (var p in this.PlayersList)
@@ -729,7 +732,7 @@ public class CreateTeam : PGPage
                     __builder2.AddAttribute(43, "class", "AddedPlayerName");
                     __builder2.AddContent(44, p.Nome);
                     __builder2.AddContent(45, " ");
-                    __builder2.AddContent(46, p.Cognome.Substring(0,1));
+                    __builder2.AddContent(46, (string.IsNullOrEmpty(p.Cognome) ? "" : p.Cognome.Substring(0,1)));
                     __builder2.AddContent(47, ".");
                     __builder2.CloseElement();
                     __builder2.CloseElement();
@@ -765,7 +768,7 @@ public class CreateTeam : PGPage
                     __builder2.AddAttribute(64, "class", "AddedPlayerName");
                     __builder2.AddContent(65, p.Nome);
                     __builder2.AddContent(66, " ");
-                    __builder2.AddContent(67, p.Cognome.Substring(0,1));
+                    __builder2.AddContent(67, (string.IsNullOrEmpty(p.Cognome) ? "" : p.Cognome.Substring(0,1)));
                     __builder2.AddContent(68, ".");
                     __builder2.CloseElement();
                     __builder2.CloseElement();

@@ -80,8 +80,8 @@ namespace PelroNia.Client.Pages
         /// <summary>
         /// Runs after every full sync. It picks the recording start and sync mode, takes the match
         /// from _sync, falls back to a direct fetch, and sends the user home when the match is
-        /// stopped, aborted or no longer lists them. No return follows GoHome, so the checks below
-        /// it still run in the same pass.
+        /// stopped, aborted, not found or no longer lists them. No return follows GoHome, so the
+        /// checks below it still run in the same pass.
         /// </summary>
         protected override async Task SyncDoneAction()
         {
@@ -173,7 +173,7 @@ namespace PelroNia.Client.Pages
                 }
             }
 			else
-				await _sync.UpdateAsync(this, true);
+				GoHome();
 
             
 
@@ -409,11 +409,10 @@ namespace PelroNia.Client.Pages
 
                 Action callBack = async () =>
                 {
-                    await ChangeRecordingStatus(false);
-                    // Set after the start request has completed, so a failed request that cleared
-                    // the start is followed by this new value.
+                    // Set before the start request, so a failed request clears it again.
                     ConfigService.SetMatchStart(DateTime.Now);
 					InizioRegistrazione = ConfigService.GetMatchStart();
+                    await ChangeRecordingStatus(false);
                 };
 
                 Action callBackCancel = async () =>
@@ -1379,7 +1378,7 @@ namespace PelroNia.Client.Pages
 
         /// <summary>
         /// Shows the first name followed by the surname's first letter and a dot. A null or empty
-        /// Cognome makes Substring throw.
+        /// Cognome shows no letter.
         /// </summary>
         private void AddPlayerName(RenderTreeBuilder builder, int sequence, string cssClass, PelroNiaAPI.Player p)
         {
@@ -1388,7 +1387,7 @@ namespace PelroNia.Client.Pages
             builder.AddAttribute(1, "class", cssClass);
             builder.AddContent(2, p.Nome);
             builder.AddContent(3, " ");
-            builder.AddContent(4, p.Cognome.Substring(0, 1));
+            builder.AddContent(4, string.IsNullOrEmpty(p.Cognome) ? "" : p.Cognome.Substring(0, 1));
             builder.AddContent(5, ".");
             builder.CloseElement();
             builder.CloseRegion();

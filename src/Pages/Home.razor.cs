@@ -127,16 +127,14 @@ namespace PelroNia.Client.Pages
                         await SetRandomHighlightsPlay(null);
                         break;
                     default:
-                        // When slot 1 holds the reported id, the call passes PlayingHighlight2, so
-                        // the slot whose id equals PlayingHighlight2 is the one redrawn; the
-                        // branch below mirrors this for slot 2.
+                        // The slot holding the reported id is redrawn.
                         if (PlayingHighlight1 == upToDateStatus)
                         {
-                            await SetRandomHighlightsPlay(PlayingHighlight2);
+                            await SetRandomHighlightsPlay(PlayingHighlight1);
                         }
                         else if (PlayingHighlight2 == upToDateStatus)
                         {
-                            await SetRandomHighlightsPlay(PlayingHighlight1);
+                            await SetRandomHighlightsPlay(PlayingHighlight2);
                         }
                         break;
                 }
@@ -376,8 +374,8 @@ namespace PelroNia.Client.Pages
         }
 
         /// <summary>
-        /// Highlights tab 1 loads type 1 but navigates to hl1, and OnInitializedAsync then loads
-        /// type 3 for that Path.
+        /// Highlights tab 1 loads type 3, the list that Path hl1 shows, as HighlightsTabIndexChanged
+        /// does for its first tab.
         /// </summary>
         public async Task MainTabIndexChanged(int index)
         {
@@ -387,8 +385,9 @@ namespace PelroNia.Client.Pages
                     GoToPage(null, "Home");
                     break;
                 case 1:
-                    await LoadHighlights(1);
+                    await LoadHighlights(3);
                     GoToPage(null, "Home/false/hl1");
+                    await SetRandomHighlightsPlay(null);
                     break;
                 case 2:
                     await LoadMatches();

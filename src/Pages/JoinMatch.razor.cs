@@ -122,11 +122,12 @@ namespace PelroNia.Client.Pages
                 StateHasChanged();
                 return;
             }
+            var searchText = SearchString;
             await ExecuteServiceAsync(async () =>
             {
                 var request = new GetSportCentersRequest()
                 {
-                    Search_string = SearchString,
+                    Search_string = searchText,
                     Search_type = 1
                 };
 
@@ -134,12 +135,14 @@ namespace PelroNia.Client.Pages
             }, async (r) =>
             {
                 // A status of zero is treated as a failure; the message is shown and the current
-                // list is kept.
+                // list is kept, as it is for a reply to text since changed.
                 if (r.Status == 0)
                 {
                     PopError(r.Message, null, true, true);
                     return;
                 }
+                if (searchText != SearchString)
+                    return;
                 Centri = r.Items;
                 ShowMap = false;
                 StateHasChanged();

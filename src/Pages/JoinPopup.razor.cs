@@ -517,8 +517,8 @@ namespace PelroNia.Client.Pages
             builder.AddAttribute(1, "class", nameClass);
             builder.AddContent(2, p.Nome);
             builder.AddContent(3, " ");
-            // Shows only the surname's first letter, so an empty Cognome makes Substring throw.
-            builder.AddContent(4, p.Cognome.Substring(0, 1));
+            // Shows only the surname's first letter, none for an empty Cognome.
+            builder.AddContent(4, string.IsNullOrEmpty(p.Cognome) ? "" : p.Cognome.Substring(0, 1));
             builder.AddContent(5, ".");
             builder.CloseElement();
             builder.CloseRegion();

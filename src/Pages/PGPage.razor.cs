@@ -26,7 +26,7 @@ using PelroNia.Client.Services.Interfaces;
 
 namespace PelroNia.Client.Pages
 {
-	public class PGPage : ComponentBase
+	public class PGPage : ComponentBase, IDisposable
 	{
 		[Inject]
 		public ILocalStorageService _localStorage { get; set; }
@@ -78,6 +78,7 @@ namespace PelroNia.Client.Pages
 		public double? UserLogged { get; set; }
 		private bool ShowPopUp = true;		
 		private long pageid;
+		private DotNetObjectReference<PGPage>? connectionRef;
 
 		
 		protected override async Task OnInitializedAsync()
@@ -90,7 +91,8 @@ namespace PelroNia.Client.Pages
 
 			Client = await LoginService.GetClient();
 
-			await jsRuntime.InvokeVoidAsync("Connection.Initialize", DotNetObjectReference.Create(this));
+			connectionRef = DotNetObjectReference.Create(this);
+			await jsRuntime.InvokeVoidAsync("Connection.Initialize", connectionRef);
 
 			//
 			// Logged User
@@ -127,6 +129,7 @@ namespace PelroNia.Client.Pages
 		public void Dispose()
 		{
 			jsRuntime.InvokeVoidAsync("Connection.Dispose");
+			connectionRef?.Dispose();
 		}
 
 		//
@@ -315,7 +318,7 @@ namespace PelroNia.Client.Pages
 
 		public async Task<string> GetFacebookAppIDAsync()
 		{
-			HttpClient httpClient = new()
+			using HttpClient httpClient = new()
 			{
 				BaseAddress = new System.Uri(NavManager.BaseUri),
 			};
@@ -332,7 +335,7 @@ namespace PelroNia.Client.Pages
 
 				try
 				{
-					HttpClient http = new()
+					using HttpClient http = new()
 					{
 					DefaultRequestHeaders =
 						{
@@ -411,7 +414,8 @@ namespace PelroNia.Client.Pages
 				}
 			}, Spinner: true, ShowError: true);
 
-			if(callback != null)
+			// A first attempt that failed leaves the callback to its retry; a failed login runs none.
+			if(callback != null && r1?.Status != 0 && r1?.User != null)
 			{
 				// Short pause before the callback so the login state saved above is in place when
 				// it runs.

@@ -57,11 +57,11 @@ namespace PelroNia.Client.Services
             }
         }
         /// <summary>
-        /// Does not reset IsShowingPopup, so after a close without a button press, plain messages
-        /// stay suppressed.
+        /// Resets IsShowingPopup as a button press does, so later plain messages show again.
         /// </summary>
         public void ClosePopUp()
         {
+            IsShowingPopup = false;
             OnHide?.Invoke(this, null);
         }
 

@@ -109,14 +109,14 @@ namespace PelroNia.Client.Services
                                         message = string.Format(ConfigService.Translate($"notifica{notification.Tipo}", true),
                                         notification.Player.Nome,
                                         notification.Player.Cognome,
-                                        notification.Player.Nome + " " + notification.Player.Cognome.Substring(0, 1) + ".",
+                                        notification.Player.Nome + " " + (string.IsNullOrEmpty(notification.Player.Cognome) ? "" : notification.Player.Cognome.Substring(0, 1)) + ".",
                                         notification.MatchInvitation.Time_start.Value.ToString("HH:mm"),
                                         notification.MatchInvitation.Time_start.Value.ToString("dd/MM/yyyy"),
                                         ConfigService.GetSportCenter(notification.MatchInvitation.Id_centro).Nome);
                                     }
                                     else
                                     {
-                                        message = string.Format(ConfigService.Translate($"notifica{notification.Tipo}", true), notification.Player.Nome, notification.Player.Cognome, notification.Player.Nome + " " + notification.Player.Cognome.Substring(0, 1) + ".");
+                                        message = string.Format(ConfigService.Translate($"notifica{notification.Tipo}", true), notification.Player.Nome, notification.Player.Cognome, notification.Player.Nome + " " + (string.IsNullOrEmpty(notification.Player.Cognome) ? "" : notification.Player.Cognome.Substring(0, 1)) + ".");
                                     }
                                 }
                                 else { message = ConfigService.Translate($"notifica{notification.Tipo}", true); }
@@ -253,8 +253,9 @@ namespace PelroNia.Client.Services
         {
             // One cycle is a full sync then 20 waits of 500 ms, about 10 seconds, with a
             // partial-sync notice to the listener after each wait; cancellation is checked only
-            // between cycles.
-            while (!TokenSource.Token.IsCancellationRequested)
+            // between cycles, on this loop's own token, so a loop started later leaves it stopped.
+            var token = TokenSource.Token;
+            while (!token.IsCancellationRequested)
             {
                 await _updateAsync(page, true);
                 for (int i = 0; i < 20; i++)

@@ -132,6 +132,7 @@ public class MatchJobTests : PageTest
 	{
 		double m = Match(Luca);
 		Invite(m, Mario);
+		lock (Store) Store.Users.Single(u => u.Id == Luca).Cognome = ""; // a player with no surname
 		SignIn();
 		Open($"JoinPopup/{m}");
 		Wait(() => Assert.StartsWith(MatchOf(m).Time_start.Value.ToString("HH:mm") + " · Campo 1 Calcetto", Cut.Find(".MatchData").TextContent));
@@ -195,6 +196,16 @@ public class MatchJobTests : PageTest
 		ClickPopUp("OK");
 		Wait(() => Assert.Equal(21, MatchOf(m).Status));
 		WaitAt("Home");
+	}
+
+	[Fact]
+	public void GameProgress_UnknownMatchGoesHome()
+	{
+		SignIn();
+		Open("GameProgress/999");
+		WaitAt("Home");
+		Settled();
+		Assert.Equal(1, Calls.Count(c => c == "/api/GetMatchById")); // asked once, not again and again
 	}
 
 	[Fact]

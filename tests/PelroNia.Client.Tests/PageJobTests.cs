@@ -76,6 +76,11 @@ public class PageJobTests : PageTest
 		Assert.EndsWith($"createteam/{m}", Nav.Uri);
 		Click(() => Cut.Find("#PGBackButton"));
 		WaitAt("home");
+
+		Open("GuidaGPS"); // no rule: the browser's history alone
+		Click(() => Cut.Find("#PGBackButton"));
+		Wait(() => Assert.Single(Ctx.JSInterop.Invocations["goBack"]));
+		Assert.EndsWith("GuidaGPS", Nav.Uri);
 	}
 
 	[Fact]

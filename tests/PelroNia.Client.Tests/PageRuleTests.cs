@@ -38,6 +38,27 @@ public class PageRuleTests : PageTest
 	}
 
 	[Fact]
+	public void CreateTeam_KeepsQueueUnderCapWhenAPlayerAcceptsMeanwhile()
+	{
+		double m = Match(Mario); // football: ten, the owner included
+		SignIn();
+		Open($"CreateTeam/{m}");
+		Wait(() => Assert.Equal(4, Cut.FindAll(".CreateTeamBlackName").Count)); // loaded
+		Click(() => Cut.FindAll(".PGTeamPlayer").First(r => r.TextContent.Contains("Anna Neri")).QuerySelector("button.PGButtonCircle"));
+		Wait(() => Assert.Equal("Anna N.", Cut.Find(".AddedPlayerName").TextContent));
+
+		Invite(m, Luca);
+		lock (Store) Store.SetInvitationStatus(Luca, new SetUserMatchInvitationStatusRequest { Match_id = m, Player_id = Luca, Status = 5 });
+		Open("Home");
+		Settled();
+		Open($"CreateTeam/{m}"); // the page again, with the queue it saved
+		string[] Strip() => Cut.FindAll(".AddedPlayerName").Select(e => e.TextContent).ToArray();
+		Wait(() => Assert.Contains("Luca B.", Strip())); // loaded
+		Settled();
+		Assert.Contains("Anna N.", Strip());
+	}
+
+	[Fact]
 	public void GameProgress_PutsNewPlayersInSmallerTeamAtFirstFreePosition()
 	{
 		double m = Match(Mario, 1, Luca, Giulia, Anna);
@@ -74,6 +95,22 @@ public class PageRuleTests : PageTest
 			(TimeSpan.FromMinutes(90), "1ora"), (TimeSpan.FromMinutes(59.5), "59minuti"), (TimeSpan.FromSeconds(90), "1minuto"),
 			(TimeSpan.FromSeconds(1.5), "1secondo"), (TimeSpan.Zero, "0secondi") })
 			Assert.Equal(text, home.GetNotificationTime(DateTimeOffset.Now - ago));
+	}
+
+	[Fact]
+	public void Home_RedrawsTheSlotWhoseVideoStopped()
+	{
+		Ctx.JSInterop.Setup<int>("MustRefreshVideos").SetResult(-7); // the video in slot one stopped
+		SignIn();
+		Open("Home/false/hl1");
+		Wait(() => Assert.NotEmpty(Cut.FindAll(".PGHighLightsC")));
+		var home = Cut.FindComponent<Home>().Instance;
+		System.Reflection.PropertyInfo Slot(int n) => typeof(Home).GetProperty($"PlayingHighlight{n}", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
+		Slot(1).SetValue(home, -7d);
+		Slot(2).SetValue(home, -8d);
+		Cut.InvokeAsync(home.PartialSyncDone).Wait();
+		Assert.Contains((double?)Slot(1).GetValue(home), new double?[] { 1, 2 }); // one of Mario's to publish
+		Assert.Equal(-8d, Slot(2).GetValue(home));
 	}
 
 	[Fact]

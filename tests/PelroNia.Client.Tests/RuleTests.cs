@@ -69,6 +69,35 @@ public class RuleTests : AppTest
 		Wait(() => Assert.Contains("first", PopUp));
 		Show("fourth"); // the button press reopened the way
 		Wait(() => Assert.Contains("fourth", PopUp));
+		Cut.InvokeAsync(modal.ClosePopUp).Wait(); // so does a close without a button
+		Wait(() => Assert.Contains("first", PopUp));
+		Show("fifth");
+		Wait(() => Assert.Contains("fifth", PopUp));
+
+		Show("sixth", () => modal.ShowPopUp("Title", "seventh")); // OK answers sixth and shows seventh
+		Click("OK");
+		Wait(() => Assert.Contains("seventh", PopUp));
+		Click("OK");
+		Wait(() => Assert.Contains("fifth", PopUp));
+	}
+
+	[Fact]
+	public void SyncLoop_StoppedAndStartedAgain_PollsAlone()
+	{
+		SignIn();
+		var sync = Service<SyncService>();
+		var page = Cut.FindComponent<Pages.Home>().Instance;
+		int Polls() => Calls.Count(c => c == "/api/GetUserNotificationsCount");
+		void Restart() { sync.StopLoop(); _ = Cut.InvokeAsync(() => sync.StartLoop(page)); }
+
+		Restart(); // a loop, polling once every ten seconds
+		Thread.Sleep(1000);
+		Restart(); // while that loop waits
+		Thread.Sleep(1000);
+		int polls = Polls();
+		Cut.WaitForAssertion(() => Assert.Equal(polls + 1, Polls()), TimeSpan.FromSeconds(15)); // ten seconds on
+		Thread.Sleep(1000);
+		Assert.Equal(polls + 1, Polls()); // the second loop's alone, not the first one's too
 	}
 
 	[Fact]

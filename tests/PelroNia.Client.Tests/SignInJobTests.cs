@@ -29,6 +29,7 @@ public class SignInJobTests : AppTest
 		WaitAt("Home");
 		Wait(() => Assert.Contains("Luca", Service<Services.ConfigService>().GetUser()?.Nome));
 		Assert.Contains(Store.Tokens, t => t.Value == 2 && LocalStorage["TOKENKEY"].Contains(t.Key));
+		Assert.DoesNotContain("\"luca\"", LocalStorage["TOKENKEY"]); // no password in the browser's storage
 	}
 
 	[Fact]
@@ -67,6 +68,16 @@ public class SignInJobTests : AppTest
 		Wait(() => Assert.NotEmpty(Cut.FindComponents<Home>()));
 		Assert.Contains(Store.Tokens, t => t.Value == 2 && LocalStorage["TOKENKEY"].Contains(t.Key));
 		Assert.Equal("\"fb-token-luca\"", LocalStorage["TOKENKEYFACEBOOK"]);
+	}
+
+	[Fact]
+	public void FacebookReturnAddress_UnknownTokenShowsErrorAndStays()
+	{
+		Open("signin-facebook#access_token=fb-token-nobody");
+		Wait(() => Assert.Contains("Impossibile autenticarsi con Facebook!", PopUp));
+		Thread.Sleep(500); // the callback's pause
+		Assert.DoesNotContain(Nav.History, h => h.Uri.EndsWith("/home"));
+		Assert.Equal(2, Calls.Count(c => c == "/user/getfacebookjwt"));
 	}
 
 	[Fact]

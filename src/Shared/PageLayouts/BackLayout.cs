@@ -126,10 +126,9 @@ namespace PelroNia.Client.Shared.PageLayouts
                     // The path is base-relative with no leading slash, for example
                     // "createteam/42", which is what BackOf expects to split on '/'.
                     var destination = await BackService.BackOf(NavManager.ToBaseRelativePath(NavManager.Uri));
-                    // BackOf returns an empty string rather than null when it has already called
-                    // the browser's goBack, so this check passes and GoToPage("") navigates to
-                    // "/".
-                    if (destination != null)
+                    // BackOf returns an empty string when it has already called the browser's
+                    // goBack; then the page does not navigate as well.
+                    if (!string.IsNullOrEmpty(destination))
                     {
                         GoToPage(destination);
                     }
