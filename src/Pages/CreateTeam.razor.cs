@@ -134,6 +134,9 @@ public class CreateTeam : PGPage
     protected override async Task SyncDoneAction()
     {
         MatchData = this._sync.GetMatch();
+        // No match known yet, e.g. this one could not be loaded: nothing to refresh.
+        if (MatchData == null)
+            return;
         NeededPlayers = ConfigService.GetMaxMatchPlayersNumber();
         // Active means Accepted or WA. The organiser is not counted in this total, which is why 1
         // is added to the counters below.
@@ -194,7 +197,6 @@ public class CreateTeam : PGPage
             if (r.Status == 0)
             {
                 PopError(r.Message);
-                IsBusy = false;
             }
             else
             {

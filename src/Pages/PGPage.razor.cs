@@ -292,9 +292,14 @@ namespace PelroNia.Client.Pages
 				}
 			}
 
+			// The password is kept only in memory; with it gone (the page was reloaded) and no
+			// Facebook token, the user signs in anew.
 			string? facebooktoken = await LoginService.GetFacebookToken();
 			if (string.IsNullOrEmpty(facebooktoken))
+			{
+				await LoginService.Logout();
 				return;
+			}
 			facebooktoken = await LoginService.GetFacebookToken();
 
 			// FirstTry false means a second failure logs the user out instead of retrying again.

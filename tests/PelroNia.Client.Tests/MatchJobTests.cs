@@ -102,6 +102,16 @@ public class MatchJobTests : PageTest
 	}
 
 	[Fact]
+	public void CreateTeam_UnknownMatchShowsMessage_AndSyncsOn()
+	{
+		SignIn(); // Mario, with no match
+		Open("CreateTeam/999");
+		Wait(() => Assert.Contains("Partita non trovata", PopUp));
+		OnPage<CreateTeam>(p => Service<SyncService>().UpdateAsync(p)); // the sync loop's pass
+		Assert.Contains("Partita non trovata", PopUp);
+	}
+
+	[Fact]
 	public void JoinMatch_ListsCentresOpenMatches_AndAsksToJoin()
 	{
 		double open = Match(Luca);

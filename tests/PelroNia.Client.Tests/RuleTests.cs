@@ -128,6 +128,16 @@ public class RuleTests : AppTest
 		Assert.False(Store.Notifications.Last().Is_read);
 	}
 
+	[Fact]
+	public void ForgottenToken_AfterReload_SignsInAnew()
+	{
+		LocalStorage["TOKENKEY"] = "{\"Token\":\"forgotten\",\"User\":\"mario@example.com\",\"Id\":1}"; // an earlier visit's sign-in
+		Open("Home");
+		WaitAt("LoginHome");
+		Assert.False(LocalStorage.ContainsKey("TOKENKEY"));
+		Assert.DoesNotContain("/api/DoLogin", Calls); // no password to sign in again with
+	}
+
 	void AnnaFollowsMarioAndServerForgetsTokens()
 	{
 		lock (Store)
