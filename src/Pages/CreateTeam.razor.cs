@@ -33,7 +33,11 @@ public class CreateTeam : PGPage
     
     public Match MatchData { get; set; }  
 
-    public int NeededPlayers { get; set; }  
+    /// <summary>
+    /// The cap on players, from configuration for the current match, so it is known whenever the
+    /// queue is checked against it.
+    /// </summary>
+    public int NeededPlayers => ConfigService.GetMaxMatchPlayersNumber();
     public int CachedActivePlayers { get; set; }  
     public IList<Player> InvitationToBeSent { get; set; } = new List<Player>();  
     public ICollection<Player> SuggestedPlayers { get; set; }  
@@ -137,7 +141,6 @@ public class CreateTeam : PGPage
         // No match known yet, e.g. this one could not be loaded: nothing to refresh.
         if (MatchData == null)
             return;
-        NeededPlayers = ConfigService.GetMaxMatchPlayersNumber();
         // Active means Accepted or WA. The organiser is not counted in this total, which is why 1
         // is added to the counters below.
         var activeplayers = 
@@ -201,9 +204,6 @@ public class CreateTeam : PGPage
             else
             {
                 ConfigService.SetCurrentMatch(r.Match);
-                // The cap on players comes from configuration for this match. It must be known
-                // before the queue is checked against the cap here and in AddToBeInvited.
-                NeededPlayers = ConfigService.GetMaxMatchPlayersNumber();
                 MatchData = r.Match;
                 var activeplayers = MatchData.Players.Where(x => x.Invite_status == (double)StatoInvito.InvitoConfermato || 
                                                                  x.Invite_status == (double)StatoInvito.InvitoOwner).Count();
