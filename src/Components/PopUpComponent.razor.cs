@@ -52,7 +52,7 @@ public class PopUpComponent : ComponentBase
         if (PopUpData == null)
             PopUpData = new List<PopUpData>();
 
-        PopUpData.Insert(0, e);//in modo da vedere la pi√π recente
+        PopUpData.Insert(0, e);//in modo da vedere la più recente
         StateHasChanged();
     }
 

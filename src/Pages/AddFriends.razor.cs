@@ -16,7 +16,6 @@ using PelroNiaAPI;
 namespace PelroNia.Client.Pages
 {
     [Authorize]
-    [Authorize]
     [Route("/AddFriends")]
     public class AddFriends : PGPage
     {

@@ -13,7 +13,6 @@ using PelroNia.Client.Components;
 namespace PelroNia.Client.Pages
 {
     [Authorize]
-    [Authorize]
     [Route("/CreateMatch")]
     [Route("/CreateMatch/{IsSearching:bool}")]
     [Route("/CreateMatch/{IsSearching:bool}/{CenterID:double}")]

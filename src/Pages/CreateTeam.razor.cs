@@ -14,7 +14,6 @@ using Telerik.Blazor.Components;
 namespace PelroNia.Client.Pages;
 [Authorize]
 [Route("/CreateTeam/{MatchID:double}")]
-[Authorize]
 public class CreateTeam : PGPage
 {
     /// <summary>

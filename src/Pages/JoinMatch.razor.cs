@@ -12,7 +12,6 @@ using System.Threading.Tasks;
 namespace PelroNia.Client.Pages
 {
     [Microsoft.AspNetCore.Authorization.Authorize]
-    [Microsoft.AspNetCore.Authorization.Authorize]
     public partial class JoinMatch : PGPage
     {
         [Microsoft.AspNetCore.Components.Parameter] public double CenterID { get; set; }

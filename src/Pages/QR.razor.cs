@@ -10,7 +10,6 @@ using static System.Net.WebRequestMethods;
 namespace PelroNia.Client.Pages
 {
     [Authorize]
-    [Authorize]
     public partial class QR : PGPage
     {
         [Parameter] public string Code { get; set; }

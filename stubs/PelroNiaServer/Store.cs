@@ -22,7 +22,7 @@ public class UserData
 }
 
 /// <summary>
-/// Status and Invite_status use the values of src/Model/States.cs (see PLAN.md).
+/// Status and Invite_status use the values of src/Model/States.cs.
 /// </summary>
 public class MatchData
 {
