@@ -12,6 +12,7 @@ using Microsoft.JSInterop;
 using Newtonsoft.Json;
 using PelroNia.Client.Shared;
 using PelroNiaAPI;
+using PelroNia.Client.Model;
 
 namespace PelroNia.Client.Pages
 {
@@ -50,7 +51,7 @@ namespace PelroNia.Client.Pages
                 // Status 0 is the failure signal from the service. In that case the current list
                 // stays as it was. On success, a null Items, or a reply for text since changed,
                 // also leaves the previous list in place rather than clearing it.
-                if (response.Status == 0)
+                if (response.Status == (double)PGResultEnum.Error)
                     PopError(response.Message);
                 else
                 if (response?.Items != null && searchText == SearchString)
@@ -66,7 +67,7 @@ namespace PelroNia.Client.Pages
             // that way.
             await ExecuteServiceAsync(async () => await Client.SetUserFollowAsync(new SetUserFollowRequest() { Azione = p.Userfollow == 1 ? 0 : 1, Id_utente = (double)p.Id }), async response =>
             {
-                if (response.Status == 0)
+                if (response.Status == (double)PGResultEnum.Error)
                 {
                     PopError(response.Message);
                 }

@@ -9,6 +9,7 @@ using Radzen.Blazor;
 using Telerik.Blazor.Components;
 using System;
 using PelroNia.Client.Components;
+using PelroNia.Client.Model;
 
 namespace PelroNia.Client.Pages
 {
@@ -142,7 +143,7 @@ namespace PelroNia.Client.Pages
                     {
                         // Status 0 means the server refused the call. In that case, or for a
                         // reply to text since changed, Centri keeps its previous value.
-                        if (r.Status == 0)
+                        if (r.Status == (double)PGResultEnum.Error)
                         {
                             PopError(r.Message, null, true, true);
                         }
@@ -255,7 +256,7 @@ namespace PelroNia.Client.Pages
                     },
                     async r =>
                     {
-                        if (r.Status == 0)
+                        if (r.Status == (double)PGResultEnum.Error)
                         {
                             PopError(r.Message, null, true, true);
                         }

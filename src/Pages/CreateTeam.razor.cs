@@ -10,6 +10,7 @@ using static PelroNia.Client.Model.States;
 using PelroNiaAPI;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
+using PelroNia.Client.Model;
 
 namespace PelroNia.Client.Pages;
 [Authorize]
@@ -196,7 +197,7 @@ public class CreateTeam : PGPage
         {
             // A Status of 0 means failure, and the message is shown to the user. This holds for
             // every service callback on this page.
-            if (r.Status == 0)
+            if (r.Status == (double)PGResultEnum.Error)
             {
                 PopError(r.Message);
             }
@@ -259,7 +260,7 @@ public class CreateTeam : PGPage
             return await Client.SetUserMatchInvitationStatusAsync(smiisr);
         }, async r =>
         {
-            if (r.Status == 0)
+            if (r.Status == (double)PGResultEnum.Error)
             {
                 PopError(r.Message);
             }
@@ -296,7 +297,7 @@ public class CreateTeam : PGPage
                     return await Client.InviteMatchPlayersAsync(imsr);
                 }, async r =>
                 {
-                    if (r.Status == 0)
+                    if (r.Status == (double)PGResultEnum.Error)
                     {
                         PopError(r.Message);
                     }
@@ -370,7 +371,7 @@ public class CreateTeam : PGPage
                             return await Client.SetUserMatchInvitationStatusAsync(smiisr);
                         }, async r =>
                         {
-                            if (r.Status == 0)
+                            if (r.Status == (double)PGResultEnum.Error)
                             {
                                 PopError(r.Message);
                             }
@@ -502,7 +503,7 @@ public class CreateTeam : PGPage
                 return await Client.GetSuggestedPlayersAsync(gspr);
             }, async r =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message);
                 }
@@ -554,7 +555,7 @@ public class CreateTeam : PGPage
             return await Client.ChangeMatchRecordingStatusAsync(cmir);
         }, async r =>
         {
-            if (r.Status == 0)
+            if (r.Status == (double)PGResultEnum.Error)
             {
                 PopError(r.Message);
             }

@@ -216,7 +216,7 @@ namespace PelroNia.Client.Pages
                 // Response
                 async (r) =>
                 {
-                    if (r.Status == 0)
+                    if (r.Status == (double)PGResultEnum.Error)
                     {
                         PopError(r.Message);
                         return;
@@ -297,24 +297,24 @@ namespace PelroNia.Client.Pages
         {
             if(CurrentMatch?.Players != null)
             {
-                var p1_count = CurrentMatch.Players.Where(x => x.Team == 1 && (x.Invite_status == (double)StatoInvito.InvitoConfermato || x.Invite_status == (double)StatoInvito.InvitoOwner)).Count();
-                var p2_count = CurrentMatch.Players.Where(x => x.Team == 2 && (x.Invite_status == (double)StatoInvito.InvitoConfermato || x.Invite_status == (double)StatoInvito.InvitoOwner)).Count();
+                var p1_count = CurrentMatch.Players.Where(x => x.Team == (double)PlayerTeam.Team1 && (x.Invite_status == (double)StatoInvito.InvitoConfermato || x.Invite_status == (double)StatoInvito.InvitoOwner)).Count();
+                var p2_count = CurrentMatch.Players.Where(x => x.Team == (double)PlayerTeam.Team2 && (x.Invite_status == (double)StatoInvito.InvitoConfermato || x.Invite_status == (double)StatoInvito.InvitoOwner)).Count();
 
-                var pendingPlayers = CurrentMatch.Players?.Where(x => x.Team == 0 && (x.Invite_status == (double)StatoInvito.InvitoOwner || x.Invite_status == (double)StatoInvito.InvitoConfermato));
+                var pendingPlayers = CurrentMatch.Players?.Where(x => x.Team == (double)PlayerTeam.NessunTeam && (x.Invite_status == (double)StatoInvito.InvitoOwner || x.Invite_status == (double)StatoInvito.InvitoConfermato));
 
                 if(pendingPlayers != null)
                 {
-                    foreach (var p in CurrentMatch.Players.Where(x => x.Team == 0 && (x.Invite_status == (double)StatoInvito.InvitoOwner || x.Invite_status == (double)StatoInvito.InvitoConfermato)))
+                    foreach (var p in CurrentMatch.Players.Where(x => x.Team == (double)PlayerTeam.NessunTeam && (x.Invite_status == (double)StatoInvito.InvitoOwner || x.Invite_status == (double)StatoInvito.InvitoConfermato)))
                     {
 
                         if (p1_count <= p2_count)
                         {
-                            p.Team = 1;
+                            p.Team = (double)PlayerTeam.Team1;
                             p1_count++;
                         }
                         else
                         {
-                            p.Team = 2;
+                            p.Team = (double)PlayerTeam.Team2;
                             p2_count++;
                         }
 
@@ -438,7 +438,7 @@ namespace PelroNia.Client.Pages
                     var req = new ChangeMatchStatusRequest()
                     {
                         Match_id = MatchID,
-                        Status = IsRecording ? 20 : 10,
+                        Status = IsRecording ? (double)StatoPartita.RichiestaTerminaRegistrazione : (double)StatoPartita.RichiestaRegistrazione,
                         Coord_lat = IsRecording ? -1 : NoGpsLat,
                         Coord_lng = IsRecording ? -1 : NoGpsLong
                     };
@@ -842,7 +842,7 @@ namespace PelroNia.Client.Pages
 		{
 			if (CurrentMatch == null)
 				return;
-			if ((CurrentMatch.Status == 0 || CurrentMatch.Status == 2 || CurrentMatch.Status == 1 || CurrentMatch.Status == 10)
+			if ((CurrentMatch.Status == (double)StatoPartita.Creata || CurrentMatch.Status == (double)StatoPartita.Avviata || CurrentMatch.Status == (double)StatoPartita.PlayersAggiunti || CurrentMatch.Status == (double)StatoPartita.RichiestaRegistrazione)
 				&& UserLogged == CurrentMatch.Id_owner)
 			{
                 Action callBack = async () =>
@@ -1190,11 +1190,11 @@ namespace PelroNia.Client.Pages
         {
             builder.AddMarkupContent(0, "<img src=\"../icons/svg/bell.svg\" class=\"cs\">");
             // The badge appears only when the count is above zero.
-            if (CurrentMatch?.Players?.Where(x => x.Invite_status == 1).Count() > 0)
+            if (CurrentMatch?.Players?.Where(x => x.Invite_status == (double)StatoInvito.RichiestaAccesso).Count() > 0)
             {
                 builder.OpenElement(1, "span");
                 builder.AddAttribute(2, "class", "badge");
-                builder.AddContent(3, CurrentMatch.Players.Where(x => x.Invite_status == 1).Count());
+                builder.AddContent(3, CurrentMatch.Players.Where(x => x.Invite_status == (double)StatoInvito.RichiestaAccesso).Count());
                 builder.CloseElement();
             }
         }

@@ -12,6 +12,8 @@ using Microsoft.AspNetCore.Authorization;
 using Microsoft.AspNetCore.Components;
 using Microsoft.AspNetCore.Components.Rendering;
 using Microsoft.AspNetCore.Components.Web;
+using PelroNia.Client.Model;
+using static PelroNia.Client.Model.States;
 
 namespace PelroNia.Client.Pages
 {
@@ -38,7 +40,7 @@ namespace PelroNia.Client.Pages
             // until a sync runs.
             ActiveMatch = ConfigService.GetCurrentMatch();
             if (ActiveMatch != null)
-                Players = ActiveMatch.Players.Where(x => x.Invite_status == 1).ToList();
+                Players = ActiveMatch.Players.Where(x => x.Invite_status == (double)StatoInvito.RichiestaAccesso).ToList();
             else
                 await LoadActiveMatch();
 
@@ -50,7 +52,7 @@ namespace PelroNia.Client.Pages
             // Players uses the same Invite_status 1 filter as OnInitializedAsync, so the list
             // stays consistent after each sync.
             ActiveMatch = _sync.GetMatch();
-            Players = ActiveMatch.Players.Where(x => x.Invite_status == 1).ToList();
+            Players = ActiveMatch.Players.Where(x => x.Invite_status == (double)StatoInvito.RichiestaAccesso).ToList();
         }
 
         public async Task AcceptRequest(double? id)
@@ -62,7 +64,7 @@ namespace PelroNia.Client.Pages
                             {
                                 Match_id = ActiveMatch.Id,
                                 Player_id = id,
-                                Status = 5, // Accepted
+                                Status = (double)StatoInvito.InvitoConfermato,
                             };
                             return await Client.SetUserMatchInvitationStatusAsync(SetUserMatchInvitationStatusRequest);
                         },
@@ -70,7 +72,7 @@ namespace PelroNia.Client.Pages
                         {
                             // A response Status of 0 means failure: the message is shown and no
                             // navigation or sync takes place.
-                            if (r.Status == 0)
+                            if (r.Status == (double)PGResultEnum.Error)
                             {
                                 PopError(r.Message);
                             }
@@ -80,7 +82,7 @@ namespace PelroNia.Client.Pages
                                 // check, so the player just accepted still counts as pending here.
                                 // "< 2" therefore means this was the last request: with 1 pending
                                 // before the click, the count is 1 and the page navigates back.
-                                if (ActiveMatch.Players.Where(x => x.Invite_status == 1).Count() < 2)
+                                if (ActiveMatch.Players.Where(x => x.Invite_status == (double)StatoInvito.RichiestaAccesso).Count() < 2)
                                 {
                                     var backlink = await BackService.BackOf(NavManager.ToBaseRelativePath(NavManager.Uri));
                                     GoToPage(null, backlink);
@@ -101,13 +103,13 @@ namespace PelroNia.Client.Pages
                             {
                                 Match_id = ActiveMatch.Id,
                                 Player_id = id,
-                                Status = 9, // Rejected
+                                Status = (double)StatoInvito.InvitoCancellato,
                             };
                             return await Client.SetUserMatchInvitationStatusAsync(SetUserMatchInvitationStatusRequest);
                         },
                         async (r) =>
                         {
-                            if (r.Status == 0)
+                            if (r.Status == (double)PGResultEnum.Error)
                             {
                                 PopError(r.Message);
                             }
@@ -118,7 +120,7 @@ namespace PelroNia.Client.Pages
                                 // As in AcceptRequest, the rejected player is still counted from
                                 // the local ActiveMatch, so a count of 1 means no requests are
                                 // left after this one.
-                                if (ActiveMatch.Players.Where(x => x.Invite_status == 1).Count() < 2)
+                                if (ActiveMatch.Players.Where(x => x.Invite_status == (double)StatoInvito.RichiestaAccesso).Count() < 2)
                                 {
                                     var backlink = await BackService.BackOf(NavManager.ToBaseRelativePath(NavManager.Uri));
                                     GoToPage(null, backlink);
@@ -138,7 +140,7 @@ namespace PelroNia.Client.Pages
                 return await Client.GetUserNotificationsCountAsync();
             }, async (r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message, null, false);
                     return;
@@ -146,7 +148,7 @@ namespace PelroNia.Client.Pages
 
                 // A match with no status, or with status 20 or 21, is not adopted or cached.
                 // ActiveMatch then stays null and the body renders nothing.
-                if (r.ActiveMatch?.Status != null && r.ActiveMatch?.Status != 20 && r.ActiveMatch?.Status != 21)
+                if (r.ActiveMatch?.Status != null && r.ActiveMatch?.Status != (double)StatoPartita.RichiestaTerminaRegistrazione && r.ActiveMatch?.Status != (double)StatoPartita.RegistrazioneTerminata)
                 {
                     ActiveMatch = r.ActiveMatch;
                     ConfigService.SetCurrentMatch(ActiveMatch);

@@ -12,6 +12,7 @@ using Radzen.Blazor;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
 using Microsoft.JSInterop;
+using PelroNia.Client.Model;
 
 namespace PelroNia.Client.Pages
 {
@@ -165,7 +166,7 @@ namespace PelroNia.Client.Pages
                 return await Client.InviteMatchPlayersAsync(req);
             }, async (InviteMatchPlayersResponse r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message, null, true, true);
                 }
@@ -188,7 +189,7 @@ namespace PelroNia.Client.Pages
                 return await Client.GetHighlightsAsync(req);
             }, async (GetHighlightsResponse r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message, null, false, true);
                 }
@@ -282,7 +283,7 @@ namespace PelroNia.Client.Pages
                 return await Client.GetMatchesAsync();
             }, async (GetMatchesResponse r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message, null, false, true);
                 }
@@ -324,7 +325,7 @@ namespace PelroNia.Client.Pages
                 return await Client.SetUserFollowAsync(req);
             }, async (Response r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                     PopError(r.Message, null, true, true);
                 else
                     n.Player.Userfollow = n.Player.Userfollow == 0 ? 1 : 0;
@@ -366,7 +367,7 @@ namespace PelroNia.Client.Pages
                 return await Client.SetUserFollowAsync(new SetUserFollowRequest { Azione = 1, Id_utente = n.Player.Id.Value });
             }, async (Response r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message, null, true, true);
                 }
@@ -485,10 +486,10 @@ namespace PelroNia.Client.Pages
             {
                 // Accept and reject share one request and differ only in Status, 5 here and 9
                 // below. The match is the one the notification is about.
-                SetUserMatchInvitationStatusRequest req = new SetUserMatchInvitationStatusRequest() { Match_id = matchId, Player_id = id, Status = 5 };
+                SetUserMatchInvitationStatusRequest req = new SetUserMatchInvitationStatusRequest() { Match_id = matchId, Player_id = id, Status = (double)StatoInvito.InvitoConfermato };
                 return await this.Client.SetUserMatchInvitationStatusAsync(req);
             }, async (Response r) => {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message, null, true, true);
                 }
@@ -499,10 +500,10 @@ namespace PelroNia.Client.Pages
         {
             await ExecuteServiceAsync(async () =>
             {
-                SetUserMatchInvitationStatusRequest req = new SetUserMatchInvitationStatusRequest() { Match_id = matchId, Player_id = id, Status = 9 };
+                SetUserMatchInvitationStatusRequest req = new SetUserMatchInvitationStatusRequest() { Match_id = matchId, Player_id = id, Status = (double)StatoInvito.InvitoCancellato };
                 return await this.Client.SetUserMatchInvitationStatusAsync(req);
             }, async (Response r) => {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message, null, true, true);
                 }
@@ -593,12 +594,12 @@ namespace PelroNia.Client.Pages
                 ChangeMatchStatusRequest req = new()
                 {
                     Match_id = MatchID,
-                    Status = 99
+                    Status = (double)StatoPartita.Annullata
                 };
                 var r = await Client.ChangeMatchRecordingStatusAsync(req);
                 return r;
                 }, async (r) => {
-                    if (r.Status == 0)
+                    if (r.Status == (double)PGResultEnum.Error)
                     {
                         PopError(r.Message, null, true, true);
                     }

@@ -8,6 +8,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
+using PelroNia.Client.Model;
 
 namespace PelroNia.Client.Pages
 {
@@ -135,7 +136,7 @@ namespace PelroNia.Client.Pages
             {
                 // A status of zero is treated as a failure; the message is shown and the current
                 // list is kept, as it is for a reply to text since changed.
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message, null, true, true);
                     return;
@@ -197,7 +198,7 @@ namespace PelroNia.Client.Pages
                 return await Client.GetMatchesToJoinAsync(request);
             }, async (r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message, null, true, true);
                     return;

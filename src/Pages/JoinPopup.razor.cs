@@ -7,6 +7,8 @@ using Microsoft.AspNetCore.Components.Web;
 using Microsoft.AspNetCore.Authorization;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
+using PelroNia.Client.Model;
+using static PelroNia.Client.Model.States;
 
 namespace PelroNia.Client.Pages
 {
@@ -38,7 +40,7 @@ namespace PelroNia.Client.Pages
 			{
 				// A response Status of 0 means failure and its Message is shown; any other value
 				// is treated as success.
-				if (r.Status == 0)
+				if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message);
                 }
@@ -70,7 +72,7 @@ namespace PelroNia.Client.Pages
                 {
                     // Only fields with Sport_id 1 are treated as soccer, which adds the midfield
                     // circle; any missing data gives false.
-                    return centerField.Sport_id == 1;
+                    return centerField.Sport_id == (double)Constants.Sports.FOOTBALL;
                 }
             }
 
@@ -84,8 +86,8 @@ namespace PelroNia.Client.Pages
             // Accepted players (status 5) are added before pending ones (status 0); the later sort
             // by Position decides the final order, so this order only matters between players that
             // share a position.
-            tm.AddRange(CurrentMatch.Players.Where(x => x.Invite_status == 5 && x.Team == team));
-            tm.AddRange(CurrentMatch.Players.Where(x => x.Invite_status == 0 && x.Team == team));
+            tm.AddRange(CurrentMatch.Players.Where(x => x.Invite_status == (double)StatoInvito.InvitoConfermato && x.Team == team));
+            tm.AddRange(CurrentMatch.Players.Where(x => x.Invite_status == (double)StatoInvito.InvitoOwner && x.Team == team));
 
             double maxPlayers = ConfigService.GetMaxTeamPlayersNumber(CurrentMatch.Id_centro, CurrentMatch.Id_campo);
 
@@ -128,14 +130,14 @@ namespace PelroNia.Client.Pages
                     {
                         Match_id = MatchID,
                         Player_id = LoginData.Id,
-                        Status = 5
+                        Status = (double)StatoInvito.InvitoConfermato
                     };
 
                     return await Client.SetUserMatchInvitationStatusAsync(r);
                 },
                 async (r) =>
                 {
-                    if (r.Status == 0)
+                    if (r.Status == (double)PGResultEnum.Error)
                     {
                         PopError(r.Message);
                     }
@@ -161,7 +163,7 @@ namespace PelroNia.Client.Pages
             }, 
             async (r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message);
                 }
@@ -194,14 +196,14 @@ namespace PelroNia.Client.Pages
                     {
                         Match_id = CurrentMatch.Id,
                         Player_id = UserLogged,
-                        Status = 9,
+                        Status = (double)StatoInvito.InvitoCancellato,
                     };
 
                     return await Client.SetUserMatchInvitationStatusAsync(reject);
                 },
                 async (r) =>
                 {
-                    if (r.Status == 0)
+                    if (r.Status == (double)PGResultEnum.Error)
                     {
                         PopError(r.Message);
                     }
@@ -399,7 +401,7 @@ namespace PelroNia.Client.Pages
             {
                 RenderPlayerCell(builder, teamNumber == 1 ? "-1" : "-2", positionClass, rowSize, "PGPlayerShirt GreyIcon", RenderEmptyShirt);
             }
-            else if (p.Invite_status == 0)
+            else if (p.Invite_status == (double)StatoInvito.InvitoOwner)
             {
                 // A pending entry for the logged user gets the owner styling only when it sits in
                 // team 2; every other pending player shows a grey shirt with the name.
@@ -415,7 +417,7 @@ namespace PelroNia.Client.Pages
                     RenderPlayerCell(builder, null, positionClass, rowSize, "PGPlayerShirt GreyIcon", b => RenderPendingShirt(b, p));
                 }
             }
-            else if (p.Invite_status == 5)
+            else if (p.Invite_status == (double)StatoInvito.InvitoConfermato)
             {
                 // An accepted entry for the logged user gets owner styling only in team 1; other
                 // accepted players get the black shirt.

@@ -23,6 +23,7 @@ using Telerik.Blazor.Components;
 using System.Net;
 using PelroNia.Client.Services;
 using PelroNia.Client.Services.Interfaces;
+using PelroNia.Client.Model;
 
 namespace PelroNia.Client.Pages
 {
@@ -397,7 +398,7 @@ namespace PelroNia.Client.Pages
 				{
 					// Status 0 is the server's failure code; its message is translated as a
 					// web-service error.
-					if (r.Status == 0)
+					if (r.Status == (double)PGResultEnum.Error)
 					{
 						PopError(r.Message, null, true, true);
 					}
@@ -420,7 +421,7 @@ namespace PelroNia.Client.Pages
 			}, Spinner: true, ShowError: true);
 
 			// A first attempt that failed leaves the callback to its retry; a failed login runs none.
-			if(callback != null && r1?.Status != 0 && r1?.User != null)
+			if(callback != null && r1?.Status != (double)PGResultEnum.Error && r1?.User != null)
 			{
 				// Short pause before the callback so the login state saved above is in place when
 				// it runs.
@@ -464,7 +465,7 @@ namespace PelroNia.Client.Pages
 				//
 				// Do Login
 				//
-				if (r.Status == 0)
+				if (r.Status == (double)PGResultEnum.Error)
 				{
 					PopError("UL " + r.Message, null, true, true);
 					
@@ -519,7 +520,7 @@ namespace PelroNia.Client.Pages
 					string message = "";
 					// For API errors the status code picks a generic message; the server text is
 					// not shown.
-					if (status == 401)
+					if (status == (int)HttpStatusCode.Unauthorized)
 						message = Translate("Errore di autenticazione");
 					else
 						message = Translate("Errore di connessione");

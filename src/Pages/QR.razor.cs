@@ -6,6 +6,7 @@ using PelroNiaAPI;
 using System.Linq;
 using System.Threading.Tasks;
 using static System.Net.WebRequestMethods;
+using PelroNia.Client.Model;
 
 namespace PelroNia.Client.Pages
 {
@@ -85,7 +86,7 @@ namespace PelroNia.Client.Pages
                 {
                     // A status of 0 counts as failure: the server message is shown and the
                     // wristband flag is cleared; any other status counts as success.
-                    if (r.Status == 0)
+                    if (r.Status == (double)PGResultEnum.Error)
                     {
                         PopError(r.Message);
                         showError = true;

@@ -6,6 +6,7 @@ using Microsoft.AspNetCore.Components.Web;
 using PelroNia.Client.Shared.PageLayouts;
 using Telerik.Blazor;
 using Telerik.Blazor.Components;
+using PelroNia.Client.Model;
 
 namespace PelroNia.Client.Pages
 {
@@ -57,7 +58,7 @@ namespace PelroNia.Client.Pages
                 if (r == null)
                     return;
 
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     PopError(r.Message, null, true, true);
                 }

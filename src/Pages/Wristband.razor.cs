@@ -11,6 +11,7 @@ using PelroNia.Client.Services;
 using PelroNia.Client.Shared;
 using PelroNia.Client.Shared.PageLayouts;
 using Radzen;
+using PelroNia.Client.Model;
 
 namespace PelroNia.Client.Pages
 {
@@ -107,7 +108,7 @@ namespace PelroNia.Client.Pages
                 return await Client.BindPlayerWristbandAsync(request);
             }, async (r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     ConfigService.SetWristband(false);
                     PopError(r.Message, null, true, true);

@@ -1,5 +1,6 @@
 using PelroNia.Client.Auth;
 using PelroNiaAPI;
+using static PelroNia.Client.Model.States;
 
 namespace PelroNia.Client.Services
 {
@@ -103,7 +104,7 @@ namespace PelroNia.Client.Services
                 case 1:
                     //gameprogress
                     
-                    if (currentMatch?.Id_owner == userId && (currentMatch.Status == 2 || currentMatch.Status == 0 || currentMatch.Status == 1))
+                    if (currentMatch?.Id_owner == userId && (currentMatch.Status == (double)StatoPartita.Avviata || currentMatch.Status == (double)StatoPartita.Creata || currentMatch.Status == (double)StatoPartita.PlayersAggiunti))
                     {
                         destination = $"createteam/{currentMatch.Id}";
                     }
@@ -224,7 +225,7 @@ namespace PelroNia.Client.Services
                 {
                     // Players with invite status 0 or 5 are counted; more than one such player is
                     // required for true.
-                    if (p.Invite_status == 5 || p.Invite_status == 0)
+                    if (p.Invite_status == (double)StatoInvito.InvitoConfermato || p.Invite_status == (double)StatoInvito.InvitoOwner)
                     {
                         invited++;
                     }

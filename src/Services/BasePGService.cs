@@ -1,4 +1,5 @@
 using PelroNiaAPI;
+using System.Net;
 
 namespace PelroNia.Client.Services
 {
@@ -37,7 +38,7 @@ namespace PelroNia.Client.Services
                 string myErrorToShow = "";
                 // Status 401 shows an authentication error; every other status is shown as a
                 // connection error, whatever e contains.
-                if (Status != null && (int)Status == 401)
+                if (Status != null && Status == (int)HttpStatusCode.Unauthorized)
                 {
                     myErrorToShow = Translate("Errore di autenticazione");
                 }

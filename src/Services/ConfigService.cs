@@ -1,6 +1,7 @@
 using PelroNia.Client.Auth;
 using PelroNia.Client.Pages;
 using PelroNiaAPI;
+using PelroNia.Client.Model;
 
 namespace PelroNia.Client.Services
 {
@@ -58,7 +59,7 @@ namespace PelroNia.Client.Services
                 var client = await LoginService.GetClient();
 
                 var r = await client.GetConfigurationAsync();
-                if (r == null || r.Status == 0)
+                if (r == null || r.Status == (double)PGResultEnum.Error)
                 {
                     Console.WriteLine("GetConfiguration KO " + r?.Message);
                     return;
@@ -69,7 +70,7 @@ namespace PelroNia.Client.Services
                 if (Translations == null || TranslationsLanguage != lang)
                 {
                     var t = await client.GetTranslationsAsync(new GetTranslationsRequest() { Lang = lang });
-                    if (t != null && t.Status != 0)
+                    if (t != null && t.Status != (double)PGResultEnum.Error)
                         SetTranslations(lang, t.Translations);
                 }
             }
@@ -115,7 +116,7 @@ namespace PelroNia.Client.Services
             if (r == null)
                 return;
 
-            if (r.Status == 0)
+            if (r.Status == (double)PGResultEnum.Error)
                 page.PopError(r.Message, null, true, true);
             else
                 SetTranslations(lang, r.Translations);

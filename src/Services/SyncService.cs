@@ -8,6 +8,8 @@ using Microsoft.Extensions.Options;
 using PelroNia.Client.Auth;
 using PelroNia.Client.Pages;
 using PelroNiaAPI;
+using PelroNia.Client.Model;
+using static PelroNia.Client.Model.States;
 
 namespace PelroNia.Client.Services
 {
@@ -47,7 +49,7 @@ namespace PelroNia.Client.Services
                 return await Client.GetUserNotificationsAsync(req);
             }, async (r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     page.PopError(r.Message);
                     return;
@@ -62,7 +64,7 @@ namespace PelroNia.Client.Services
                 foreach (Notification notification in r.Notifications.Where(x => x.Is_read == 0 && x.Has_popup == 1))
                 {
                     switch (notification.Tipo) { 
-                        case 1: //invito da utente normale
+                        case (double)TipoNotifica.Invito: //invito da utente normale
                             // The lambdas capture the loop variable; with foreach each iteration
                             // has its own copy, so every pop-up acts on its own notification.
                             yesAction = async () => { 
@@ -84,7 +86,7 @@ namespace PelroNia.Client.Services
                             title = ConfigService.Translate("Invito a partecipare");
                             message = string.Format(ConfigService.Translate("{0} {1} ti ha invitato ad una partita, vuoi accettare?"), notification.Player.Nome, notification.Player.Cognome) ;
                             break;
-                        case 5: //richiesta admin a utente normale
+                        case (double)TipoNotifica.RichiestaAccesso: //richiesta admin a utente normale
                             // Accepting marks the notification read first, then accepts the player
                             // who sent the request into the match the notification is about.
                             yesAction = async () => { await SetNotificationAsRead(page, notification.Id); await AcceptRequest(page, notification.Player.Id, notification.MatchInvitation.Id_match); };
@@ -149,7 +151,7 @@ namespace PelroNia.Client.Services
                 return await Client.SetUserNotificationReadAsync(new SetUserNotificationReadRequest() { Id_notification = id });
             }, async (r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     page.PopError(r.Message);
                 }
@@ -169,7 +171,7 @@ namespace PelroNia.Client.Services
             },
             async(r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     page.PopError(r.Message);
                     return;
@@ -188,7 +190,7 @@ namespace PelroNia.Client.Services
                 NotificationsCounts = r.Notifications;
                 // Status 21 is treated like no active match: the stored match is kept rather than
                 // overwritten, so the last known match survives between polls.
-                if (r.ActiveMatch != null && r.ActiveMatch.Status != 21)
+                if (r.ActiveMatch != null && r.ActiveMatch.Status != (double)StatoPartita.RegistrazioneTerminata)
                 {
                     //sovrascrivo il match unicamente se c'è un match attivo, altrimenti lascio quello che c'è
                     ActiveMatch = r.ActiveMatch;
@@ -212,7 +214,7 @@ namespace PelroNia.Client.Services
             },
             async (r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     page.PopError(r.Message);
                 }
@@ -348,13 +350,13 @@ namespace PelroNia.Client.Services
                 {
                     Match_id = matchId,
                     Player_id = id,
-                    Status = 5
+                    Status = (double)StatoInvito.InvitoConfermato
                 };
                 return await Client.SetUserMatchInvitationStatusAsync(invite);
             }
             , async (r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     page.PopError(r.Message, null, true);
                 }
@@ -368,13 +370,13 @@ namespace PelroNia.Client.Services
                 {
                     Match_id = ActiveMatch.Id,
                     Player_id = id,
-                    Status = 9
+                    Status = (double)StatoInvito.InvitoCancellato
                 };
                 return await Client.SetUserMatchInvitationStatusAsync(invite);
             }
             , async (r) =>
             {
-                if (r.Status == 0)
+                if (r.Status == (double)PGResultEnum.Error)
                 {
                     page.PopError(r.Message, null, true);
                 }
