@@ -156,7 +156,6 @@ public class CustomAuthStateProvider : AuthenticationStateProvider, ILoginServic
         }
         catch (Exception ex)
         {
-            var msg = ex.Message;           
         }
 
         return null;

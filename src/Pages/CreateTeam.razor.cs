@@ -128,11 +128,6 @@ public class CreateTeam : PGPage
         // IsBusy shows the header spinner. It is cleared by the match-load callback.
         IsBusy = true;
         await LoadMatchPlayersAsync();
-        var sc = ConfigService?.GetSportCenters(true)?.Where(x => x.Id == this.SportCenterID).FirstOrDefault();
-        if (sc != null)
-        {
-            var campo = sc.Fields.Where(y => y.Id == this.FieldID).FirstOrDefault();
-        }
     }  
     //CARICA / AGGIORNA I GIOCATORI DELLA PARTITA
     protected override async Task SyncDoneAction()
@@ -445,8 +440,7 @@ public class CreateTeam : PGPage
 
         else if (!this.InvitationToBeSent.Any(x => x.Id == p.Id))
         {
-            string s = Translate("Massimo numero di giocatori raggiunto!");
-            ModalService.ShowPopUp(Translate("Info"), s);
+            ModalService.ShowPopUp(Translate("Info"), Translate("Massimo numero di giocatori raggiunto!"));
         }
         else
         {
@@ -641,10 +635,10 @@ public class CreateTeam : PGPage
         // rather than renumbering.
         __builder.OpenComponent<BackLayout>(0);
         __builder.AddAttribute(1, "Class", "PGCreateTeam");
-        __builder.AddAttribute(2, "HideSubHeader", (object)false);
-        __builder.AddAttribute(3, "SubHeaderClass", (object)"CreateTeamSubheader");
-        __builder.AddAttribute(4, "OnBack", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, (System.Action)this.OnBack));
-        __builder.AddAttribute(5, "PreventDefaultBack", (object)!string.IsNullOrWhiteSpace(this.SearchString));
+        __builder.AddAttribute(2, "HideSubHeader", false);
+        __builder.AddAttribute(3, "SubHeaderClass", "CreateTeamSubheader");
+        __builder.AddAttribute(4, "OnBack", Microsoft.AspNetCore.Components.EventCallback.Factory.Create(this, this.OnBack));
+        __builder.AddAttribute(5, "PreventDefaultBack", !string.IsNullOrWhiteSpace(this.SearchString));
         __builder.AddAttribute(6, "Header", (Microsoft.AspNetCore.Components.RenderFragment)(__builder2 =>
         {
             // While busy only the spinner is shown. Both search boxes and the title are hidden.
@@ -659,8 +653,8 @@ public class CreateTeam : PGPage
                     __builder2.AddAttribute(9, "class", "PGSearchBar");
                     __builder2.AddMarkupContent(10, "<i id=\"fass\" class=\"fas fa-search middleHeight\"></i>\r\n                    ");
                     __builder2.OpenComponent<TelerikTextBox>(11);
-                    __builder2.AddAttribute(12, "PlaceHolder", (object)Translate("Add a name of your friend"));
-                    __builder2.AddAttribute(13, "Value", (object)SearchString);
+                    __builder2.AddAttribute(12, "PlaceHolder", Translate("Add a name of your friend"));
+                    __builder2.AddAttribute(13, "Value", SearchString);
                     __builder2.AddAttribute(14, "ValueChanged", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<string>(this, Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.CreateInferredEventCallback(this, __value => SearchString = __value, SearchString)));
                     __builder2.AddAttribute(15, "ValueExpression", Microsoft.AspNetCore.Components.CompilerServices.RuntimeHelpers.TypeCheck<System.Linq.Expressions.Expression<System.Func<global::System.String>>>(() => SearchString));
                     __builder2.AddComponentReferenceCapture(16, (__value) => {
@@ -697,7 +691,7 @@ public class CreateTeam : PGPage
                 __builder2.OpenElement(27, "input");
                 // The value is only placeholder text. Focusing it swaps to the header box, so
                 // nothing is typed here.
-                __builder2.AddAttribute(28, "value", (object)Translate("Add a name of your friend"));
+                __builder2.AddAttribute(28, "value", Translate("Add a name of your friend"));
                 __builder2.CloseElement();
                 __builder2.CloseElement();
             }
@@ -797,12 +791,10 @@ public class CreateTeam : PGPage
             // share card.
             if (this.SuggestedPlayers?.Count > 0)
             {
-                int num = 0;
                 foreach (var p in this.SuggestedPlayers)
                 {
                     //ALTRI
                     var actionClass = this.GetPlayerClass(p, 0);
-                    num++;
                     __builder2.OpenElement(76, "div");  
                     __builder2.AddAttribute(77, "class", "PGTeamPlayer PGFlexRow PGItem");
                     __builder2.OpenElement(78, "div");
@@ -856,7 +848,7 @@ public class CreateTeam : PGPage
                     __builder2.CloseElement();
                     __builder2.AddMarkupContent(110, "\r\n\r\n                ");
                     __builder2.OpenComponent<TelerikButton>(111);
-                    __builder2.AddAttribute(112, "Class", (object)actionClass);
+                    __builder2.AddAttribute(112, "Class", actionClass);
                     __builder2.AddAttribute(113, "ButtonType", Telerik.Blazor.ButtonType.Button);
                     __builder2.AddAttribute(114, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async (Microsoft.AspNetCore.Components.Web.MouseEventArgs args) =>
                     {
@@ -935,7 +927,6 @@ public class CreateTeam : PGPage
                     __builder2.CloseElement();
                     __builder2.CloseElement();
                 }
-                num = 0;
             }
             else
             {
@@ -980,7 +971,7 @@ public class CreateTeam : PGPage
             __builder2.AddMarkupContent(168, "<div style=\"height: 10px; min-height: 10px\"></div>\r\n        ");
             __builder2.OpenComponent<TelerikButton>(169);
             __builder2.AddAttribute(170, "Class", "PGButton Primary");
-            __builder2.AddAttribute(171, "ButtonType", (object)ButtonType.Button);
+            __builder2.AddAttribute(171, "ButtonType", ButtonType.Button);
             // Confirm opens the send prompt. The invitations and the start of the match happen
             // only if the user accepts.
             __builder2.AddAttribute(172, "OnClick", Microsoft.AspNetCore.Components.EventCallback.Factory.Create<Microsoft.AspNetCore.Components.Web.MouseEventArgs>(this, async ()=>

@@ -324,7 +324,7 @@ namespace PelroNia.Client.Pages
                         var listOfCurrentPlayersInTheTeam = CurrentMatch.Players.Where(x => x.Team == p.Team && (x.Invite_status == (double)StatoInvito.InvitoConfermato || x.Invite_status == (double)StatoInvito.InvitoOwner)).OrderBy(x => x.Position);
 
                         // Stays 0 when positions 1 to the team maximum are all taken.
-                        System.Nullable<double> PlayerPos = 0;
+                        double? PlayerPos = 0;
                         for (double i = 1; i <= ConfigService.GetMaxTeamPlayersNumber(); i++)
                         {
                             if (!listOfCurrentPlayersInTheTeam.Any(x => x.Position == i))
@@ -962,7 +962,6 @@ namespace PelroNia.Client.Pages
 			if (CurrentMatch != null && ConfigService != null)
 			{
 				var c = ConfigService.GetSportCenterField(CurrentMatch.Id_centro, CurrentMatch.Id_campo);
-				var sports = ConfigService.GetSports();
 				if (c?.Sport_id is double d)
 				{
 					switch (d)
@@ -1010,7 +1009,7 @@ namespace PelroNia.Client.Pages
         /// </summary>
         private string GetElapsedTime()
         {
-            var elapsed = (DateTimeOffset)DateTime.Now - InizioRegistrazione.Value;
+            var elapsed = DateTime.Now - InizioRegistrazione.Value;
             return string.Format("{0:00}", elapsed.Minutes + 60 * elapsed.Hours) + ":" + string.Format("{0:00}", elapsed.Seconds);
         }
 

@@ -533,7 +533,7 @@ namespace PelroNia.Client.Pages
             // (12).
             if (diff.Days > 365)
             {
-                int i = (int)(diff.Days / 365);
+                int i = diff.Days / 365;
                 if (i == 1)
                     return $"{i}{Translate("anno")}";
                 else
@@ -542,7 +542,7 @@ namespace PelroNia.Client.Pages
 
             if (diff.Days > 30)
             {
-                int q = (int)(diff.Days / 30);
+                int q = diff.Days / 30;
                 if (q == 1)
                     return $"{q}{Translate("mese")}";
                 else
@@ -596,8 +596,7 @@ namespace PelroNia.Client.Pages
                     Match_id = MatchID,
                     Status = (double)StatoPartita.Annullata
                 };
-                var r = await Client.ChangeMatchRecordingStatusAsync(req);
-                return r;
+                return await Client.ChangeMatchRecordingStatusAsync(req);
                 }, async (r) => {
                     if (r.Status == (double)PGResultEnum.Error)
                     {

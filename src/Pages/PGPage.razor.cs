@@ -301,7 +301,6 @@ namespace PelroNia.Client.Pages
 				await LoginService.Logout();
 				return;
 			}
-			facebooktoken = await LoginService.GetFacebookToken();
 
 			// FirstTry false means a second failure logs the user out instead of retrying again.
 			await FacebookLogin(facebooktoken, null, false);
@@ -329,8 +328,7 @@ namespace PelroNia.Client.Pages
 				BaseAddress = new System.Uri(NavManager.BaseUri),
 			};
 
-			string appID = await httpClient.GetStringAsync("SigInFacebook/getfacebookappid");
-			return appID;
+			return await httpClient.GetStringAsync("SigInFacebook/getfacebookappid");
 		}
 
 		protected async Task FacebookLogin(string _accessToken, System.Action? callback = null, bool FirstTry = true)

@@ -27,8 +27,7 @@ namespace PelroNia.Client.Pages
 
 			User = ConfigService.GetUser();
 
-			string ua = await jsRuntime.InvokeAsync<string>("GetUserAgent");
-			UserAgent = ua;
+			UserAgent = await jsRuntime.InvokeAsync<string>("GetUserAgent");
 		}
 																 
 		public System.Version GetVersion()

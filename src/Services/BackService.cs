@@ -203,9 +203,7 @@ namespace PelroNia.Client.Services
             // Reads the top of the stack without removing it; an empty stack gives "".
             if (NavigationIntent.Count > 0)
             {
-                var n = NavigationIntent[NavigationIntent.Count - 1];
-
-                return n;
+                return NavigationIntent[NavigationIntent.Count - 1];
             }
             return "";
         }
