@@ -248,7 +248,7 @@ namespace PelroNia.Client.Pages
             }
             else
             {
-                BackService.SetNavingationIntent(NavManager.ToBaseRelativePath(NavManager.Uri));
+                BackService.SetNavigationIntent(NavManager.ToBaseRelativePath(NavManager.Uri));
                 GoToPage(null, $"CreateTeam/{CurrentMatch.Id}");
             }
         }
@@ -830,7 +830,7 @@ namespace PelroNia.Client.Pages
 
         public void WantAWristband()
         {
-            BackService.SetNavingationIntent(NavManager.ToBaseRelativePath(NavManager.Uri));
+            BackService.SetNavigationIntent(NavManager.ToBaseRelativePath(NavManager.Uri));
             GoToPage(null, $"Wristband/{CurrentMatch.Id}");
         }
 
@@ -1138,7 +1138,7 @@ namespace PelroNia.Client.Pages
                 builder.AddAttribute(9, "ButtonType", ButtonType.Button);
                 builder.AddAttribute(10, "OnClick", EventCallback.Factory.Create<MouseEventArgs>(this, () =>
                 {
-                    BackService.SetNavingationIntent(NavManager.ToBaseRelativePath(NavManager.Uri));
+                    BackService.SetNavigationIntent(NavManager.ToBaseRelativePath(NavManager.Uri));
                     GoToPage(null, "GameProgressPending");
                 }));
                 builder.AddAttribute(11, "ChildContent", (RenderFragment)BuildRequestsBell);

@@ -60,13 +60,13 @@ namespace PelroNia.Client.Pages
             await ExecuteServiceAsync<Response>(
                         async () =>
                         {
-                            var SetUserMatchInvitationStatusRequest = new SetUserMatchInvitationStatusRequest()
+                            var request = new SetUserMatchInvitationStatusRequest()
                             {
                                 Match_id = ActiveMatch.Id,
                                 Player_id = id,
                                 Status = (double)StatoInvito.InvitoConfermato,
                             };
-                            return await Client.SetUserMatchInvitationStatusAsync(SetUserMatchInvitationStatusRequest);
+                            return await Client.SetUserMatchInvitationStatusAsync(request);
                         },
                         async (r) =>
                         {
@@ -99,13 +99,13 @@ namespace PelroNia.Client.Pages
             await ExecuteServiceAsync<Response>(
                         async () =>
                         {
-                            var SetUserMatchInvitationStatusRequest = new SetUserMatchInvitationStatusRequest()
+                            var request = new SetUserMatchInvitationStatusRequest()
                             {
                                 Match_id = ActiveMatch.Id,
                                 Player_id = id,
                                 Status = (double)StatoInvito.InvitoCancellato,
                             };
-                            return await Client.SetUserMatchInvitationStatusAsync(SetUserMatchInvitationStatusRequest);
+                            return await Client.SetUserMatchInvitationStatusAsync(request);
                         },
                         async (r) =>
                         {

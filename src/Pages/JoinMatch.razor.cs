@@ -213,12 +213,12 @@ namespace PelroNia.Client.Pages
             // it instead of joining through the popup.
             if (Notifications != null && Notifications.Any(x => x.MatchInvitation?.Id_match == id))
             {
-                var not = Notifications.Where(x => x.MatchInvitation?.Id_match == id).FirstOrDefault();
-                if (not != null)
+                var notification = Notifications.Where(x => x.MatchInvitation?.Id_match == id).FirstOrDefault();
+                if (notification != null)
                 {
                     var ok = new Action(async () =>
                     {
-                        await AcceptInvite(not.MatchInvitation);
+                        await AcceptInvite(notification.MatchInvitation);
                     });
                     var no = new Action(() =>
                     {
@@ -232,7 +232,7 @@ namespace PelroNia.Client.Pages
             }
             // The intent and join flag are set before navigating so the popup page can tell it was
             // opened from this page.
-            BackService.SetNavingationIntent("JoinMatch");
+            BackService.SetNavigationIntent("JoinMatch");
             ConfigService.IsJoinMatchRequest(true);
             GoToPage(null, $"JoinPopup/{id}");
         }

@@ -173,7 +173,7 @@ namespace PelroNia.Client.Pages
                     // Clears the join-request flag so later visits to this page behave as
                     // invitations again.
                     ConfigService.IsJoinMatchRequest(false);
-                    BackService.GetNavingationIntent();
+                    BackService.GetNavigationIntent();
                     GoToPage(null, "Home");
                 }
             });

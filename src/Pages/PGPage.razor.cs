@@ -264,10 +264,10 @@ namespace PelroNia.Client.Pages
 
 		protected async Task ReLogin()
 		{
-			PelroNia.Client.Auth.LoginInfo? hld = await LoginService.GetLogin();
+			PelroNia.Client.Auth.LoginInfo? loginInfo = await LoginService.GetLogin();
 			// Without a stored id there is nothing to re-login with, so the user is sent to the
 			// login home, unless already on one of the login pages.
-			if (hld == null || hld.Id == null)
+			if (loginInfo == null || loginInfo.Id == null)
 			{
 				d("NavigateTo Login");
 				if(	GetType() != typeof(Register) &&
@@ -278,12 +278,12 @@ namespace PelroNia.Client.Pages
 				return;
 			}
 			else
-				UserLogged = hld.Id;
+				UserLogged = loginInfo.Id;
 
 			//
 			// Local Login
 			//
-			PelroNiaAPI.DoLoginRequest? login = hld.GetLoginRequest();
+			PelroNiaAPI.DoLoginRequest? login = loginInfo.GetLoginRequest();
 			if (login != null)
 			{
 				if (!string.IsNullOrEmpty(login.Email) && !string.IsNullOrEmpty(login.Pword))
@@ -333,7 +333,7 @@ namespace PelroNia.Client.Pages
 
 		protected async Task FacebookLogin(string _accessToken, System.Action? callback = null, bool FirstTry = true)
 		{
-			var r1 = await ExecuteServiceAsync(async () =>
+			var loginResponse = await ExecuteServiceAsync(async () =>
 			{
 				bool exists = false;
 
@@ -419,7 +419,7 @@ namespace PelroNia.Client.Pages
 			}, Spinner: true, ShowError: true);
 
 			// A first attempt that failed leaves the callback to its retry; a failed login runs none.
-			if(callback != null && r1?.Status != (double)PGResultEnum.Error && r1?.User != null)
+			if(callback != null && loginResponse?.Status != (double)PGResultEnum.Error && loginResponse?.User != null)
 			{
 				// Short pause before the callback so the login state saved above is in place when
 				// it runs.

@@ -126,7 +126,7 @@ namespace PelroNia.Client.Pages
             // With a navigation intent, go back to the page recorded for the current relative
             // path. Otherwise the match owner goes to team setup and everyone else to the live
             // match.
-            if (!string.IsNullOrEmpty(BackService.GetNavingationIntent()))
+            if (!string.IsNullOrEmpty(BackService.GetNavigationIntent()))
             {
                 var url = await BackService.BackOf(NavManager.ToBaseRelativePath(NavManager.Uri));
                 GoToPage(null, url);
@@ -192,7 +192,7 @@ namespace PelroNia.Client.Pages
 
                 // Skipping is only offered when there is no navigation intent, which matches the
                 // branch in Navigate that picks CreateTeam or GameProgress.
-                if (string.IsNullOrEmpty(BackService.GetNavingationIntent()))
+                if (string.IsNullOrEmpty(BackService.GetNavigationIntent()))
                 {
                     body.OpenElement(15, "button");
                     body.AddAttribute(16, "class", "PGButton Primary");

@@ -5,7 +5,7 @@ using static PelroNia.Client.Model.States;
 namespace PelroNia.Client.Services
 {
     /// <summary>
-    /// Works out where "back" leads: first from a stack of pages pushed with SetNavingationIntent,
+    /// Works out where "back" leads: first from a stack of pages pushed with SetNavigationIntent,
     /// otherwise from the first path segment of the current page.
     /// </summary>
     public class BackService : Interfaces.IBackService
@@ -189,7 +189,7 @@ namespace PelroNia.Client.Services
         /// <summary>
         /// sets the now current page NAVIGATION destination, a.k.a. the page in which we go back to
         /// </summary>
-        public void SetNavingationIntent(string page)
+        public void SetNavigationIntent(string page)
         {
             NavigationIntent.Add(page);
 
@@ -198,7 +198,7 @@ namespace PelroNia.Client.Services
         /// <summary>
         /// gets the last page the user's been (NavigationIntent)
         /// </summary>
-        public string GetNavingationIntent()
+        public string GetNavigationIntent()
         {
             // Reads the top of the stack without removing it; an empty stack gives "".
             if (NavigationIntent.Count > 0)

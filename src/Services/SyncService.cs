@@ -280,7 +280,7 @@ namespace PelroNia.Client.Services
             await _updateAsync(page, ResetNotificationsCount);
             page.IsBusy = false;
         }
-        private async Task _updateAsync(PGPage page, bool ResetNotifcationsCount = true)
+        private async Task _updateAsync(PGPage page, bool ResetNotificationsCount = true)
         {
             if (Client == null)
             {
@@ -297,7 +297,7 @@ namespace PelroNia.Client.Services
                 case 1:
                     // The flag decides whether the fetched notifications are marked as read on the
                     // server; the background loop passes true.
-                    await UpdateNotificationsAsync(page, ResetNotifcationsCount);
+                    await UpdateNotificationsAsync(page, ResetNotificationsCount);
                     break;
                 case 2:
                     await UpdateMatchStatusAsync(page);

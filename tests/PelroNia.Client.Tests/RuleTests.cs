@@ -39,12 +39,12 @@ public class RuleTests : AppTest
 		await Back("counter", ""); // no rule: the browser's history
 		Assert.Single(Ctx.JSInterop.Invocations["goBack"]);
 
-		back.SetNavingationIntent("joinmatch");
-		back.SetNavingationIntent("creatematch/True");
+		back.SetNavigationIntent("joinmatch");
+		back.SetNavigationIntent("creatematch/True");
 		await Back("login", "creatematch/True");
 		await Back("login", "joinmatch");
 		await Back("login", "LoginHome");
-		back.SetNavingationIntent("joinmatch");
+		back.SetNavigationIntent("joinmatch");
 		back.ClearIntent();
 		await Back("qr/ABC", "Home");
 	}

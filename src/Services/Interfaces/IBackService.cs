@@ -7,9 +7,9 @@ namespace PelroNia.Client.Services.Interfaces
     {
         Task<string> BackOf(string page);
 
-        void SetNavingationIntent(string page);
+        void SetNavigationIntent(string page);
 
-        string GetNavingationIntent();
+        string GetNavigationIntent();
 
         void ClearIntent();
     }
