@@ -10,9 +10,6 @@ namespace PelroNia.Client.Pages;
 [Layout(typeof(MainLayout))]
 public class Logout : PGPage
 {
-    [Inject] private NavigationManager? navigationManager { get; set; }
-    [Inject] private ILoginService? loginService { get; set; }
-
     protected override void BuildRenderTree(Microsoft.AspNetCore.Components.Rendering.RenderTreeBuilder __builder)
     {
         __builder.OpenElement(0, "text");
@@ -24,10 +21,10 @@ public class Logout : PGPage
     /// </summary>
     protected override async Task OnInitializedAsync()
     {
-        await loginService.Logout();
+        await LoginService.Logout();
 
         // An empty URI navigates to the base address, i.e. the "/" start page, which then routes
         // by sign-in state.
-        navigationManager.NavigateTo("");
+        NavManager.NavigateTo("");
     }
 }
