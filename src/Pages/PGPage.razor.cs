@@ -179,7 +179,7 @@ namespace PelroNia.Client.Pages
 					if(typeof(T) != typeof(PelroNiaAPI.DoLoginResponse) &&
 						e.StatusCode == (int)HttpStatusCode.Unauthorized)
 					{
-						await ReLogin();
+						await ReLogin(true);
 
 						// Re Invoke the service
 						try
@@ -262,7 +262,7 @@ namespace PelroNia.Client.Pages
 			return null;
 		}
 
-		protected async Task ReLogin()
+		protected async Task ReLogin(bool tokenRefused = false)
 		{
 			PelroNia.Client.Auth.LoginInfo? loginInfo = await LoginService.GetLogin();
 			// Without a stored id there is nothing to re-login with, so the user is sent to the
@@ -294,11 +294,12 @@ namespace PelroNia.Client.Pages
 			}
 
 			// The password is kept only in memory; with it gone (the page was reloaded) and no
-			// Facebook token, the user signs in anew.
+			// Facebook token, a token the server refused leaves the user to sign in anew.
 			string? facebooktoken = await LoginService.GetFacebookToken();
 			if (string.IsNullOrEmpty(facebooktoken))
 			{
-				await LoginService.Logout();
+				if (tokenRefused)
+					await LoginService.Logout();
 				return;
 			}
 

@@ -138,6 +138,17 @@ public class RuleTests : AppTest
 		Assert.DoesNotContain("/api/DoLogin", Calls); // no password to sign in again with
 	}
 
+	[Fact]
+	public void TokenStillKnown_AfterReload_StaysSignedIn()
+	{
+		string token;
+		lock (Store) token = Store.Login(new DoLoginRequest { Email = "mario@example.com", Pword = "mario" }).User.Token;
+		LocalStorage["TOKENKEY"] = $"{{\"Token\":\"{token}\",\"User\":\"mario@example.com\",\"Id\":1}}"; // an earlier visit's sign-in
+		Open("Home");
+		Wait(() => Assert.Contains(Cut.FindAll("button"), b => b.TextContent == "Crea una nuova partita"));
+		Assert.True(LocalStorage.ContainsKey("TOKENKEY"));
+	}
+
 	void AnnaFollowsMarioAndServerForgetsTokens()
 	{
 		lock (Store)
