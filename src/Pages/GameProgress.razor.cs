@@ -43,7 +43,7 @@ namespace PelroNia.Client.Pages
 		private bool OnExit;
       
 		public double? UserLogged { get; set; }
-        public Match _tmpMatch { get; set; } = null;
+        public Match FetchedMatch { get; set; } = null;
         private PelroNiaAPI.Player LastClickedPlayer = null;
 
 		/// <summary>
@@ -100,7 +100,7 @@ namespace PelroNia.Client.Pages
                 _sync.SetFunctionSelector(0);
 
             CurrentMatch = _sync.GetMatch();
-            _tmpMatch = await GetMatch(MatchID);
+            FetchedMatch = await GetMatch(MatchID);
             if (CurrentMatch != null)
             {
                 // The same three statuses mean "game on" in ChangeRecordingStatus. Keep the two
@@ -149,25 +149,25 @@ namespace PelroNia.Client.Pages
                     await SetPlayersTeam(false);
                 }
             }
-			else if (_tmpMatch != null)
+			else if (FetchedMatch != null)
 			{
-                if (_tmpMatch.Status == (double)StatoPartita.RegistrazioneTerminata)
+                if (FetchedMatch.Status == (double)StatoPartita.RegistrazioneTerminata)
                 {
-                    if (UserLogged != _tmpMatch.Id_owner || !HasTerminated)
+                    if (UserLogged != FetchedMatch.Id_owner || !HasTerminated)
                         ModalService.ShowPopUp(Translate("Partita terminata"), Translate("La partita è terminata"), null, null, null, null, false);
                     GoHome();
                 }
 
-                if (_tmpMatch.Status == (double)StatoPartita.Annullata)
+                if (FetchedMatch.Status == (double)StatoPartita.Annullata)
                 {
-                    if (UserLogged != _tmpMatch.Id_owner)
+                    if (UserLogged != FetchedMatch.Id_owner)
                         ModalService.ShowPopUp(Translate("Partita annullata"), Translate("La partita è stata annullata"), null, null, null, null, false);
                     GoHome();
                 }
 
-                if (_tmpMatch.Players.Select(x => x.Id).Contains(UserLogged) == false)
+                if (FetchedMatch.Players.Select(x => x.Id).Contains(UserLogged) == false)
                 {
-                    if (UserLogged != _tmpMatch.Id_owner && !OnExit)
+                    if (UserLogged != FetchedMatch.Id_owner && !OnExit)
                         ModalService.ShowPopUp(Translate("Espluso"), Translate("Sei stato espulso dalla partita"), null, null, null, null, false);
                     GoHome();
                 }

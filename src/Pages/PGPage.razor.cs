@@ -152,7 +152,7 @@ namespace PelroNia.Client.Pages
 			//
 			if (ConfigService.IsOffline)
 			{
-				d("Offline, ExecuteServiceAsync cancelled.");
+				Log("Offline, ExecuteServiceAsync cancelled.");
 				return null;
 			}
 
@@ -198,7 +198,7 @@ namespace PelroNia.Client.Pages
 				}
 				catch (Exception e)
 				{
-					d("EX ExecuteServiceAsync");
+					Log("EX ExecuteServiceAsync");
 					
 					// Non-API failures are retried once without re-login, so every action passed
 					// in must tolerate running twice.
@@ -269,7 +269,7 @@ namespace PelroNia.Client.Pages
 			// login home, unless already on one of the login pages.
 			if (loginInfo == null || loginInfo.Id == null)
 			{
-				d("NavigateTo Login");
+				Log("NavigateTo Login");
 				if(	GetType() != typeof(Register) &&
 					GetType() != typeof(LoginHome) &&
 					GetType() != typeof(Login) &&
@@ -433,11 +433,11 @@ namespace PelroNia.Client.Pages
 		//
 		// Stated Dependent
 		//
-		protected void d(string v)
+		protected void Log(string message)
 		{
 			// Debug output is written only once the client has a token.
 			if (Client?.GetToken() != null)
-				Console.WriteLine($"Page:{pageid} {v}");
+				Console.WriteLine($"Page:{pageid} {message}");
 		}
 
 		protected void GoToPage(MouseEventArgs? args, string page)
@@ -468,7 +468,7 @@ namespace PelroNia.Client.Pages
 				{
 					PopError("UL " + r.Message, null, true, true);
 					
-					d("Login KO " + r.Message);
+					Log("Login KO " + r.Message);
 				}
 				else
 				{

@@ -209,8 +209,8 @@ namespace PelroNia.Client.Services
             async () =>{
                 // Needs ActiveMatch to have been set by an earlier count poll; before that it is
                 // null here.
-                GetMatchStatusByIdRequest match = new GetMatchStatusByIdRequest() { Match_id = ActiveMatch.Id };
-                    return await Client.GetMatchStatusByIdAsync(match);
+                GetMatchStatusByIdRequest request = new GetMatchStatusByIdRequest() { Match_id = ActiveMatch.Id };
+                    return await Client.GetMatchStatusByIdAsync(request);
             },
             async (r) =>
             {
