@@ -728,7 +728,7 @@ public class CreateTeam : PGPage
                     __builder2.AddAttribute(43, "class", "AddedPlayerName");
                     __builder2.AddContent(44, p.Nome);
                     __builder2.AddContent(45, " ");
-                    __builder2.AddContent(46, (string.IsNullOrEmpty(p.Cognome) ? "" : p.Cognome.Substring(0,1)));
+                    __builder2.AddContent(46, Initial(p.Cognome));
                     __builder2.AddContent(47, ".");
                     __builder2.CloseElement();
                     __builder2.CloseElement();
@@ -764,7 +764,7 @@ public class CreateTeam : PGPage
                     __builder2.AddAttribute(64, "class", "AddedPlayerName");
                     __builder2.AddContent(65, p.Nome);
                     __builder2.AddContent(66, " ");
-                    __builder2.AddContent(67, (string.IsNullOrEmpty(p.Cognome) ? "" : p.Cognome.Substring(0,1)));
+                    __builder2.AddContent(67, Initial(p.Cognome));
                     __builder2.AddContent(68, ".");
                     __builder2.CloseElement();
                     __builder2.CloseElement();

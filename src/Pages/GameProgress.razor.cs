@@ -1386,7 +1386,7 @@ namespace PelroNia.Client.Pages
             builder.AddAttribute(1, "class", cssClass);
             builder.AddContent(2, p.Nome);
             builder.AddContent(3, " ");
-            builder.AddContent(4, string.IsNullOrEmpty(p.Cognome) ? "" : p.Cognome.Substring(0, 1));
+            builder.AddContent(4, Initial(p.Cognome));
             builder.AddContent(5, ".");
             builder.CloseElement();
             builder.CloseRegion();

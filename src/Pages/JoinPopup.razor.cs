@@ -520,7 +520,7 @@ namespace PelroNia.Client.Pages
             builder.AddContent(2, p.Nome);
             builder.AddContent(3, " ");
             // Shows only the surname's first letter, none for an empty Cognome.
-            builder.AddContent(4, string.IsNullOrEmpty(p.Cognome) ? "" : p.Cognome.Substring(0, 1));
+            builder.AddContent(4, Initial(p.Cognome));
             builder.AddContent(5, ".");
             builder.CloseElement();
             builder.CloseRegion();

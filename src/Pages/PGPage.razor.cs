@@ -641,6 +641,15 @@ namespace PelroNia.Client.Pages
 			GoToPage(null, "Home");
 		}
 
+		/// <summary>
+		/// The surname's first letter, as names are shortened on the pitch and in pop-ups; none
+		/// for an empty or missing surname.
+		/// </summary>
+		public static string Initial(string surname)
+		{
+			return string.IsNullOrEmpty(surname) ? "" : surname.Substring(0, 1);
+		}
+
 		protected string Translate(string t, bool IsWsError = false)
 		{
 			return ConfigService.Translate(t, IsWsError); 

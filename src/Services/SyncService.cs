@@ -111,14 +111,14 @@ namespace PelroNia.Client.Services
                                         message = string.Format(ConfigService.Translate($"notifica{notification.Tipo}", true),
                                         notification.Player.Nome,
                                         notification.Player.Cognome,
-                                        notification.Player.Nome + " " + (string.IsNullOrEmpty(notification.Player.Cognome) ? "" : notification.Player.Cognome.Substring(0, 1)) + ".",
+                                        notification.Player.Nome + " " + PGPage.Initial(notification.Player.Cognome) + ".",
                                         notification.MatchInvitation.Time_start.Value.ToString("HH:mm"),
                                         notification.MatchInvitation.Time_start.Value.ToString("dd/MM/yyyy"),
                                         ConfigService.GetSportCenter(notification.MatchInvitation.Id_centro).Nome);
                                     }
                                     else
                                     {
-                                        message = string.Format(ConfigService.Translate($"notifica{notification.Tipo}", true), notification.Player.Nome, notification.Player.Cognome, notification.Player.Nome + " " + (string.IsNullOrEmpty(notification.Player.Cognome) ? "" : notification.Player.Cognome.Substring(0, 1)) + ".");
+                                        message = string.Format(ConfigService.Translate($"notifica{notification.Tipo}", true), notification.Player.Nome, notification.Player.Cognome, notification.Player.Nome + " " + PGPage.Initial(notification.Player.Cognome) + ".");
                                     }
                                 }
                                 else { message = ConfigService.Translate($"notifica{notification.Tipo}", true); }
