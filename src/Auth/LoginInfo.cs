@@ -14,12 +14,14 @@ public class LoginInfo
         User = request.Email;
         Pword = request.Pword;
         Id = r?.User?.Id;
+        UserDetails = r?.User;
     }
 
     public string? Token { get; set; }
     public string? Pword { get; set; }
     public string? User { get; set; }
     public double? Id { get; set; }
+    public User? UserDetails { get; set; }
 
 
 

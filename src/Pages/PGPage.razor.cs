@@ -294,12 +294,15 @@ namespace PelroNia.Client.Pages
 			}
 
 			// The password is kept only in memory; with it gone (the page was reloaded) and no
-			// Facebook token, a token the server refused leaves the user to sign in anew.
+			// Facebook token, the user's details kept with the token stand in for a new login,
+			// and a token the server refused leaves the user to sign in anew.
 			string? facebooktoken = await LoginService.GetFacebookToken();
 			if (string.IsNullOrEmpty(facebooktoken))
 			{
 				if (tokenRefused)
 					await LoginService.Logout();
+				else
+					ConfigService.SetUser(loginInfo.UserDetails);
 				return;
 			}
 

@@ -24,7 +24,7 @@ public class PageJobTests : PageTest
 	}
 
 	[Fact]
-	public void Profile_ShowsUser_VersionTogglesUserAgent()
+	public async Task Profile_ShowsUser_VersionTogglesUserAgent()
 	{
 		Ctx.JSInterop.Setup<string>("GetUserAgent").SetResult("TestBrowser/1.0");
 		SignIn();
@@ -36,6 +36,9 @@ public class PageJobTests : PageTest
 		Wait(() => Assert.Equal("TestBrowser/1.0", Cut.Find(".UserAgentSpan").TextContent));
 		Click(() => Cut.Find("button.AppVersion"));
 		Wait(() => Assert.Empty(Cut.FindAll(".UserAgentSpan")));
+		await Reload(); // signed in by the token that local storage kept, no password
+		Open("Profile");
+		Wait(() => Assert.Equal("Mario Rossi", Cut.Find(".PGProfileTitle").TextContent.Trim()));
 	}
 
 	[Fact]

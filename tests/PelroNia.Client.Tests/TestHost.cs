@@ -55,7 +55,21 @@ public abstract class AppTest : IAsyncLifetime
 		Url = Server.Urls.First().TrimEnd('/') + "/";
 		Store = Server.Services.GetRequiredService<Store>();
 		PelroNiaAPI.Client.DefaultBaseUrl = Url;
+		StartApp();
+	}
 
+	/// <summary>A page reload: the app starts afresh over the same server and local storage.</summary>
+	protected async Task Reload()
+	{
+		Service<SyncService>().StopLoop();
+		await Ctx.DisposeAsync();
+		Ctx = new();
+		Cut = null;
+		StartApp();
+	}
+
+	void StartApp()
+	{
 		Ctx.JSInterop.Mode = JSRuntimeMode.Loose;
 		// The browser's localStorage, as Blazored.LocalStorage calls it.
 		Ctx.JSInterop.AddInvocationHandler(new Js<IJSVoidResult>("localStorage.setItem", i => { LocalStorage[(string)i.Arguments[0]] = (string)i.Arguments[1]; return null; }));
