@@ -17,7 +17,7 @@ public class CustomAuthStateProvider : AuthenticationStateProvider, ILoginServic
 
     private static readonly string _tokenkey = "TOKENKEY";
     private static readonly string _tokenkeyFacebook = "TOKENKEYFACEBOOK";
-    // The password stays in memory for ReLogin; local storage gets the login and the user's details without it.
+    // The password stays in memory for ReLogin; local storage gets the login without it.
     private string? _pword;
 
 
@@ -60,7 +60,7 @@ public class CustomAuthStateProvider : AuthenticationStateProvider, ILoginServic
     public async Task Login(LoginInfo loginInfo)
     {
         _pword = loginInfo.Pword;
-        await _localStorage.SetItemAsync(_tokenkey, new LoginInfo() { Token = loginInfo.Token, User = loginInfo.User, Id = loginInfo.Id, UserDetails = loginInfo.UserDetails });
+        await _localStorage.SetItemAsync(_tokenkey, loginInfo);
         var authstate = buildAuthenticationState(loginInfo.Token);
         NotifyAuthenticationStateChanged(Task.FromResult(authstate));
     }

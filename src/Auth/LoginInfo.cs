@@ -1,3 +1,4 @@
+using System.Text.Json.Serialization;
 using PelroNiaAPI;
 
 namespace PelroNia.Client.Auth;
@@ -18,6 +19,8 @@ public class LoginInfo
     }
 
     public string? Token { get; set; }
+    // Kept out of local storage: the password stays in memory only.
+    [JsonIgnore]
     public string? Pword { get; set; }
     public string? User { get; set; }
     public double? Id { get; set; }
